@@ -86,6 +86,15 @@ namespace Tdo.Common.Entities.Tables
     }
 }
 
+namespace Tdo.Common.Entities.Views
+{
+    using System;
+
+    [CLSCompliant(true)] public interface ITdoView : ITdoEntity, IDisposable
+    {
+    }
+}
+
 namespace Tdo.Common.Helper
 {
     using System;

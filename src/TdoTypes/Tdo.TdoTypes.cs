@@ -61,4 +61,20 @@ namespace Tdo.Common.TdoTypes
     {
         T Value { get; set; }
     }
+
+    [CLSCompliant(true)] public interface ITdoNumericColumn : ITdoColumn
+    {
+    }
+
+    [CLSCompliant(true)] public interface ITdoExactNumericColumn : ITdoNumericColumn
+    {
+    }
+
+    [CLSCompliant(true)] public interface ITdoApproximatelNumericColumn : ITdoNumericColumn
+    {
+    }
+
+    [CLSCompliant(true)] public interface ITdoNoBlobColumn : ITdoColumn
+    {
+    }
 }

@@ -209,7 +209,7 @@ namespace Tdo.Common.TdoTypes
 		internal override SqlDateTime ClonedValue(bool actualValue)
 		{
 			return (actualValue) ?
-				this.ClonedValue(this.actualValue) : this.ClonedValue(this.oldValue);			
+				TdoDateTime.ClonedValue(this.actualValue) : TdoDateTime.ClonedValue(this.oldValue);			
 		}
 		#endregion
 

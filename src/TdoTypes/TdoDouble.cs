@@ -24,7 +24,7 @@ namespace Tdo.Common.TdoTypes
 	/// </summary>
 	[Serializable]
 	[CLSCompliant(true)]
-	public sealed class TdoDouble : TdoTypeBase<SqlDouble>, ITdoApproximatelNumericColumn
+	public sealed partial class TdoDouble : TdoTypeBase<SqlDouble>, ITdoApproximatelNumericColumn
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="TdoDouble"/> class.  The instance is defined

@@ -228,7 +228,7 @@ namespace Tdo.Common.TdoTypes
 		#region Internal methods
 		internal override SqlInt64 ClonedValue(bool actualValue)
 		{
-			return (actualValue) ? this.ClonedValue(this.actualValue) : this.ClonedValue(this.oldValue);			
+			return (actualValue) ? TdoInt64.ClonedValue(this.actualValue) : TdoInt64.ClonedValue(this.oldValue);			
 		}
 		#endregion
 
