@@ -389,7 +389,11 @@ namespace Tdo.Common.Helper
 			cmd.CommandTimeout = this.pCommandTimeOut;
 			cmd.CommandType = commandType;
 			cmd.Notification = sqlNotificationRequest;
-			cmd.NotificationAutoEnlist = notificationAutoEnlist;
+			// Set only when it changes: Mono's SqlCommand has no setter for it and reads false.
+			if (cmd.NotificationAutoEnlist != notificationAutoEnlist)
+			{
+				cmd.NotificationAutoEnlist = notificationAutoEnlist;
+			}
 			if ((null != sqlParameters) && (sqlParameters.Length > 0))
 			{
 				foreach (SqlParameter parameter in sqlParameters)
