@@ -751,6 +751,7 @@ class Session : IDisposable
                 rc.T = it?.Hint ?? Infer(rows, i);
                 if (it != null && it.Alias == null && !it.ColRef) rc.Name = "";
             }
+            if (!rc.Nullable) rc.T = rc.T.NotNull();
             cols.Add(rc);
         }
         if (xml != null) { XmlResult(s, xml, cols, rows); Done(0xC1, 1, true); return; }

@@ -169,6 +169,17 @@ class Tds
 class TType
 {
     public byte Id; public int Len; public byte Prec, Scale;
+    /// <summary>The fixed-length type byte sent instead of Id for a NOT NULL column (SqlClient reads such columns without a length), or 0.</summary>
+    public byte FixedId;
+
+    /// <summary>This type as a NOT NULL result column: ints, bit, float, money and datetime go as their fixed-length types.</summary>
+    public TType NotNull()
+    {
+        byte f = Id == 0x26 ? (Len == 1 ? (byte)0x30 : Len == 2 ? (byte)0x34 : Len == 4 ? (byte)0x38 : (byte)0x7F)
+            : Id == 0x68 ? (byte)0x32 : Id == 0x6D ? (Len == 4 ? (byte)0x3B : (byte)0x3E)
+            : Id == 0x6E ? (Len == 4 ? (byte)0x7A : (byte)0x3C) : Id == 0x6F ? (Len == 4 ? (byte)0x3A : (byte)0x3D) : (byte)0;
+        var t = (TType)MemberwiseClone(); t.FixedId = f; return t;
+    }
     public static readonly byte[] Coll = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
     static readonly DateTime D1900 = new DateTime(1900, 1, 1);
     public static readonly TType Int = new TType { Id = 0x26, Len = 4 }, BigInt = new TType { Id = 0x26, Len = 8 }, Float = new TType { Id = 0x6D, Len = 8 },
@@ -366,6 +377,7 @@ class TType
 
     public void WriteInfo(BinaryWriter w)
     {
+        if (FixedId != 0) { w.Write(FixedId); return; }
         w.Write(Id);
         switch (Id)
         {
@@ -392,7 +404,8 @@ class TType
             return;
         }
         byte[] b = Encode(v);
-        if (plp) { w.Write((ulong)b.Length); if (b.Length > 0) { w.Write(b.Length); w.Write(b); } w.Write(0); }
+        if (FixedId != 0) w.Write(b);
+        else if (plp) { w.Write((ulong)b.Length); if (b.Length > 0) { w.Write(b.Length); w.Write(b); } w.Write(0); }
         else if (Id == 0xA5 || Id == 0xAD || Chars) { w.Write((ushort)b.Length); w.Write(b); }
         else { w.Write((byte)b.Length); w.Write(b); }
     }
