@@ -19,8 +19,9 @@ namespace Tdo.Tests
         {
             SchemaName = "dbo";
             EntityName = "People";
-            Id = new TdoInt32(false, true, 1, 1, "", "Id", 0, false, true, this);
+            Id = new TdoInt32(false, true, 1, 1, "", "Id", 0, true, true, this);
             Name = new TdoString(true, false, 0, 0, "", "Name", 50, false, false, this);
+            pTdoColumns = new ITdoColumn[] { Id, Name };
         }
     }
 
@@ -92,11 +93,11 @@ namespace Tdo.Tests
         public void CancelEditRestoresTheValueBeforeTheEdit()
         {
             PeopleTable t = new PeopleTable();
-            t.Id.Value = 1;
-            t.Id.EndEdit();
-            t.Id.Value = 2;
-            t.Id.CancelEdit();
-            Assert.Equal(1, t.Id.Value.Value);
+            t.Name.Value = "a";
+            t.Name.EndEdit();
+            t.Name.Value = "b";
+            t.Name.CancelEdit();
+            Assert.Equal("a", t.Name.Value.Value);
         }
     }
 }
