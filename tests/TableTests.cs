@@ -37,7 +37,7 @@ namespace Tdo.Tests
         public void InsertReadsIdentityUpdateAndDeletePickRowsByWhere()
         {
             TdoHelperBase helper = new TdoHelperBase(standIn.ConnectionString);
-            helper.ExecuteNonQuery("CREATE TABLE dbo.People (Id int IDENTITY(1,1) PRIMARY KEY, Name nvarchar(50) NULL)");
+            helper.ExecuteNonQuery("DROP TABLE IF EXISTS dbo.People; CREATE TABLE dbo.People (Id int IDENTITY(1,1) PRIMARY KEY, Name nvarchar(50) NULL)");
             PeopleTable people = new PeopleTable();
             people.TdoHelper = helper;
             people.Name.Value = "ann";

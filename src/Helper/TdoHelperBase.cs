@@ -141,13 +141,13 @@ namespace Tdo.Common.Helper
 
         /// <summary>
         /// Each set replaces pConnection with a new SqlConnection and hooks its StateChange event
-        /// to ConnectionStateChange. The open state and any transaction of the earlier connection
+        /// to ConnectionStateChange and its InfoMessage event to InfoMessage. The open state and any transaction of the earlier connection
         /// do not carry over to the new one.
         /// </summary>
         [XmlIgnore]
         [Browsable(false)]
         public string ConnectionString
-        { get { return pConnectionString; } set { pConnectionString = value; pConnection = new SqlConnection(pConnectionString);  pConnection.StateChange += new System.Data.StateChangeEventHandler(internalConnectionStateChangeEventHandler); } }
+        { get { return pConnectionString; } set { pConnectionString = value; pConnection = new SqlConnection(pConnectionString);  pConnection.StateChange += new System.Data.StateChangeEventHandler(internalConnectionStateChangeEventHandler); pConnection.InfoMessage += new SqlInfoMessageEventHandler(internalInfoMessageEventHandler); } }
         [XmlIgnore]
         Hashtable ITdoHelper.SqlCommandAsyncStore
         { get { return pSqlCommandAsyncStore; } }
@@ -255,8 +255,9 @@ namespace Tdo.Common.Helper
 			}
 		}
 		/// <summary>
-		/// Rolls back to the given transaction or savepoint name, then clears the field and
-		/// restores the flag in the same way as the parameterless rollback.
+		/// Rolls back to the given transaction or savepoint name. When that ends the transaction,
+		/// it clears the field and restores the flag in the same way as the parameterless
+		/// rollback; after a rollback to a savepoint the transaction goes on.
 		/// </summary>
 		public virtual void RollBackTransaction(string transactionName)
 		{
@@ -267,7 +268,10 @@ namespace Tdo.Common.Helper
 			}
 			finally
 			{
-				pTransaction = null;
+				if (pTransaction.Connection == null)
+				{
+					pTransaction = null;
+				}
 			}
 		}
         /// <summary>
@@ -928,6 +932,7 @@ namespace Tdo.Common.Helper
             if (this.AutomaticTransaction && (this.Transaction != null))
             {
                 this.pTransaction.Commit();
+                this.pTransaction = null;
             }
 			
 		}

@@ -381,7 +381,7 @@ class Session : IDisposable
         this.o = o;
         var r = new BinaryReader(new MemoryStream(d)); r.BaseStream.Position = HeadersLen(d);
         int type = r.ReadUInt16();
-        string BName() => Encoding.Unicode.GetString(r.ReadBytes(r.ReadByte() * 2));
+        string BName() => Encoding.Unicode.GetString(r.ReadBytes(r.ReadByte())); // SqlClient sends the length in bytes
         bool err = Guard(() =>
         {
             switch (type)
