@@ -157,6 +157,7 @@ namespace Tdo.Tests
             Assert.Equal(2, count(Join.LeftOuterJoin));
             Assert.Equal(2, count(Join.RightOuterJoin));
             Assert.Equal(3, count(Join.FullOuterJoin));
+            Assert.Equal(4, count(Join.CrossJoin));
             DataTable inner = helper.SelectJoin(new JoinHelper(Join.InnerJoin, people.Id, JoinOperator.Equal, pets.OwnerId), Clause.Where(pets.PetName == "rex"), people.Name, pets.PetName);
             Assert.Equal("ann", inner.Rows[0]["Name"]);
             helper.OpenConnection();

@@ -660,6 +660,11 @@ namespace Tdo.Common.Helper
                 {
                     TablesClause += joinInfo.tables[(cnt * 2) + 1].EntityName;
                 }
+                // A cross join takes no ON condition.
+                if (j == Join.CrossJoin)
+                {
+                    continue;
+                }
                 clsBracket = " ON ";
                 // The ON condition names each column by its entity's short EntityName, not by
                 // FullEntityName, so those names must match what the FROM text exposes.
@@ -795,6 +800,11 @@ namespace Tdo.Common.Helper
                 else
                 {
                     TablesClause += joinInfo.tables[(cnt * 2) + 1].EntityName;
+                }
+                // A cross join takes no ON condition.
+                if (j == Join.CrossJoin)
+                {
+                    continue;
                 }
                 clsBracket = " ON ";
                 clsBracket += joinInfo.fields[(cnt * 2)].TdoEntity.EntityName + "." + joinInfo.fields[(cnt * 2)].ColumnName;
