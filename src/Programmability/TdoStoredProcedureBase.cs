@@ -97,8 +97,8 @@ namespace Tdo.Common.Programmability
                     if (parameters[j] != null)
                     {
                         pParameters[i].Value = parameters[j];
-                        j++;
                     }
+                    j++;
                 }
             }
         }
@@ -154,12 +154,12 @@ namespace Tdo.Common.Programmability
         }
 
         /// <summary>
-        /// Uses the XmlReader-only overload so the command's parameter collection can be returned
-        /// along with the reader.
+        /// Goes through the general dispatcher, which hands back the command's parameter collection
+        /// along with the reader, hooks StatementCompleted and releases the helper on an error.
         /// </summary>
         public virtual XmlReader ExecuteXmlReader(out SqlParameterCollection sqlOutputParameterCollection)
         {
-            return ExecuteSyncStoredProcedure(out sqlOutputParameterCollection);
+            return (XmlReader)ExecuteSyncStoredProcedure(StoredProcedureSyncResultType.XmlReader, CommandBehavior.Default, out sqlOutputParameterCollection);
         }
 
         public virtual XmlReader ExecuteXmlReader()
@@ -234,8 +234,9 @@ namespace Tdo.Common.Programmability
 
         /// <summary>
         /// Prepares the connection and then the transaction before building the command. The fully
-        /// buffered result types release them after copying outputs. For every result type the
-        /// command's parameter collection is handed out through the out argument.
+        /// buffered result types release them, transaction first, after copying outputs, and any
+        /// result type releases them when the call throws. For every result type the command's
+        /// parameter collection is handed out through the out argument.
         /// </summary>
         internal object ExecuteSyncStoredProcedure(StoredProcedureSyncResultType storedProcedureResultType, CommandBehavior commandBehavior, out SqlParameterCollection sqlOutputParameterCollection)
         {
@@ -249,72 +250,83 @@ namespace Tdo.Common.Programmability
 
             sqlOutputParameterCollection = cmd.Parameters;
 
-            switch (storedProcedureResultType)
+            try
             {
-                case StoredProcedureSyncResultType.DataSet:
-                    // The DataSet and the DataTable are named after the procedure and use the
-                    // invariant culture, so sorting and string comparisons inside them do not
-                    // depend on the thread's culture.
-                    DataSet dataset = new DataSet(procedurename);
-                    dataset.Locale = System.Globalization.CultureInfo.InvariantCulture;
+                switch (storedProcedureResultType)
+                {
+                    case StoredProcedureSyncResultType.DataSet:
+                        // The DataSet and the DataTable are named after the procedure and use the
+                        // invariant culture, so sorting and string comparisons inside them do not
+                        // depend on the thread's culture.
+                        DataSet dataset = new DataSet(procedurename);
+                        dataset.Locale = System.Globalization.CultureInfo.InvariantCulture;
                     
-                    SqlDataAdapter da = new SqlDataAdapter();
-                    da.SelectCommand = cmd;
-                    da.Fill(dataset);
+                        SqlDataAdapter da = new SqlDataAdapter();
+                        da.SelectCommand = cmd;
+                        da.Fill(dataset);
 
-                    // Outputs are copied only after Fill has read every row, which is when their
-                    // values are available.
-                    AssignOutputParameterValues(cmd);
+                        // Outputs are copied only after Fill has read every row, which is when their
+                        // values are available.
+                        AssignOutputParameterValues(cmd);
 
-                    TdoHelper.UnPrepareAutomaticConnection();
-                    TdoHelper.UnPrepareAutomaticTransaction();
+                        TdoHelper.UnPrepareAutomaticTransaction();
+                        TdoHelper.UnPrepareAutomaticConnection();
 
-                    return dataset;
-                case StoredProcedureSyncResultType.DataTable:
-                    DataTable datatable = new DataTable(procedurename);
-                    datatable.Locale = System.Globalization.CultureInfo.InvariantCulture;
+                        return dataset;
+                    case StoredProcedureSyncResultType.DataTable:
+                        DataTable datatable = new DataTable(procedurename);
+                        datatable.Locale = System.Globalization.CultureInfo.InvariantCulture;
                     
-                    SqlDataAdapter adaptersingle = new SqlDataAdapter();
-                    adaptersingle.SelectCommand = cmd;
-                    adaptersingle.Fill(datatable);
+                        SqlDataAdapter adaptersingle = new SqlDataAdapter();
+                        adaptersingle.SelectCommand = cmd;
+                        adaptersingle.Fill(datatable);
 
-                    AssignOutputParameterValues(cmd);
+                        AssignOutputParameterValues(cmd);
 
-                    TdoHelper.UnPrepareAutomaticConnection();
-                    TdoHelper.UnPrepareAutomaticTransaction();
+                        TdoHelper.UnPrepareAutomaticTransaction();
+                        TdoHelper.UnPrepareAutomaticConnection();
 
-                    return datatable;
-                case StoredProcedureSyncResultType.NonQuery:
-                    int nonQueryResult = cmd.ExecuteNonQuery();
-                    AssignOutputParameterValues(cmd);
+                        return datatable;
+                    case StoredProcedureSyncResultType.NonQuery:
+                        int nonQueryResult = cmd.ExecuteNonQuery();
+                        AssignOutputParameterValues(cmd);
 
-                    TdoHelper.UnPrepareAutomaticConnection();
-                    TdoHelper.UnPrepareAutomaticTransaction();
+                        TdoHelper.UnPrepareAutomaticTransaction();
+                        TdoHelper.UnPrepareAutomaticConnection();
 
-                    return nonQueryResult;
-                case StoredProcedureSyncResultType.Reader:
-                    // Readers return without copying outputs or releasing the connection.
-                    // commandBehavior, for example CloseConnection, decides what closing the
-                    // reader does.
-                    SqlDataReader sqlDataReader = cmd.ExecuteReader(commandBehavior);
+                        return nonQueryResult;
+                    case StoredProcedureSyncResultType.Reader:
+                        // Readers return without copying outputs or releasing the connection.
+                        // commandBehavior, for example CloseConnection, decides what closing the
+                        // reader does.
+                        SqlDataReader sqlDataReader = cmd.ExecuteReader(commandBehavior);
 
-                    return sqlDataReader;
-                case StoredProcedureSyncResultType.XmlReader:
-                    XmlReader xmlReader2 = cmd.ExecuteXmlReader();
-                    return xmlReader2;
-                case StoredProcedureSyncResultType.Scalar:
-                    // A scalar call returns the first column of the first row, or null when there
-                    // are no rows, then copies outputs like the other buffered types.
-                    object scalarResult = cmd.ExecuteScalar();
+                        return sqlDataReader;
+                    case StoredProcedureSyncResultType.XmlReader:
+                        XmlReader xmlReader2 = cmd.ExecuteXmlReader();
+                        return xmlReader2;
+                    case StoredProcedureSyncResultType.Scalar:
+                        // A scalar call returns the first column of the first row, or null when there
+                        // are no rows, then copies outputs like the other buffered types.
+                        object scalarResult = cmd.ExecuteScalar();
 
-                    AssignOutputParameterValues(cmd);
+                        AssignOutputParameterValues(cmd);
 
-                    TdoHelper.UnPrepareAutomaticConnection();
-                    TdoHelper.UnPrepareAutomaticTransaction();
+                        TdoHelper.UnPrepareAutomaticTransaction();
+                        TdoHelper.UnPrepareAutomaticConnection();
 
-                    return scalarResult;
-                default:
-                    throw new ArgumentException("Unsupported type (" + storedProcedureResultType.ToString() + ")", "storedProcedureResultType");
+                        return scalarResult;
+                    default:
+                        throw new ArgumentException("Unsupported type (" + storedProcedureResultType.ToString() + ")", "storedProcedureResultType");
+                }
+            }
+            catch
+            {
+                // Nothing is handed back to hold them, so an error releases the transaction and
+                // then the connection like the buffered types do.
+                TdoHelper.UnPrepareAutomaticTransaction();
+                TdoHelper.UnPrepareAutomaticConnection();
+                throw;
             }
         }
         #endregion
@@ -442,10 +454,21 @@ namespace Tdo.Common.Programmability
 
         internal IAsyncResult ExecuteAsyncStoredProcedure(AsyncCallback callBack, object stateObject, StoredProcedureAsyncResultType storedProcedureResultType)
         {
+            SqlParameterCollection sqlOutputParameterCollection;
+            return ExecuteAsyncStoredProcedure(callBack, stateObject, storedProcedureResultType, out sqlOutputParameterCollection);
+        }
+
+        /// <summary>
+        /// Hands back the command's parameters, so the XmlReader entries can offer them as the
+        /// reader entries do.
+        /// </summary>
+        internal IAsyncResult ExecuteAsyncStoredProcedure(AsyncCallback callBack, object stateObject, StoredProcedureAsyncResultType storedProcedureResultType, out SqlParameterCollection sqlOutputParameterCollection)
+        {
             TdoHelper.PrepareAutomaticConnection();
             TdoHelper.PrepareAutomaticTransaction();
 
             SqlCommand cmd = TdoHelper.CreateCommand(FullName, CommandType.StoredProcedure, this.pParameters);
+            sqlOutputParameterCollection = cmd.Parameters;
             cmd.StatementCompleted += new StatementCompletedEventHandler(internalTdoCommandStatementCompleted);
             
             AsyncCallback completedRoutine = new AsyncCallback(internalAsyncCommandTerminated);
@@ -535,7 +558,7 @@ namespace Tdo.Common.Programmability
 
         public IAsyncResult BeginExecuteXmlReader(AsyncCallback callBack, object stateObject, out SqlParameterCollection sqlOutputParameterCollection)
         {
-            return ExecuteAsyncStoredProcedure(callBack, stateObject, CommandBehavior.Default, out sqlOutputParameterCollection);
+            return ExecuteAsyncStoredProcedure(callBack, stateObject, StoredProcedureAsyncResultType.XmlReader, out sqlOutputParameterCollection);
         }
 
         /// <summary>
@@ -563,7 +586,7 @@ namespace Tdo.Common.Programmability
 
         public IAsyncResult BeginExecuteXmlReader(out SqlParameterCollection sqlOutputParameterCollection)
         {
-            return ExecuteAsyncStoredProcedure(null, null, CommandBehavior.Default, out sqlOutputParameterCollection);
+            return ExecuteAsyncStoredProcedure(null, null, StoredProcedureAsyncResultType.XmlReader, out sqlOutputParameterCollection);
         }
         #endregion
 

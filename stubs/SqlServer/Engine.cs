@@ -378,7 +378,7 @@ class Session : IDisposable
 
     public void TransMgr(byte[] d, Tds o)
     {
-        this.o = o;
+        this.o = o; errored = false;
         var r = new BinaryReader(new MemoryStream(d)); r.BaseStream.Position = HeadersLen(d);
         int type = r.ReadUInt16();
         string BName() => Encoding.Unicode.GetString(r.ReadBytes(r.ReadByte())); // SqlClient sends the length in bytes
