@@ -141,8 +141,8 @@ namespace Tdo.Common.Helper
 
         /// <summary>
         /// Each set replaces pConnection with a new SqlConnection and hooks its StateChange event
-        /// to ConnectionStateChange and its InfoMessage event to InfoMessage. The open state and any transaction of the earlier connection
-        /// do not carry over to the new one.
+        /// to ConnectionStateChange and its InfoMessage event to InfoMessage. The open state and any
+        /// transaction of the earlier connection do not carry over to the new one.
         /// </summary>
         [XmlIgnore]
         [Browsable(false)]

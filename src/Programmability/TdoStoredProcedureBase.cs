@@ -154,12 +154,12 @@ namespace Tdo.Common.Programmability
         }
 
         /// <summary>
-        /// Goes through the general dispatcher, which hands back the command's parameter collection
-        /// along with the reader, hooks StatementCompleted and releases the helper on an error.
+        /// Uses the XmlReader-only overload so the command's parameter collection can be returned
+        /// along with the reader.
         /// </summary>
         public virtual XmlReader ExecuteXmlReader(out SqlParameterCollection sqlOutputParameterCollection)
         {
-            return (XmlReader)ExecuteSyncStoredProcedure(StoredProcedureSyncResultType.XmlReader, CommandBehavior.Default, out sqlOutputParameterCollection);
+            return ExecuteSyncStoredProcedure(out sqlOutputParameterCollection);
         }
 
         public virtual XmlReader ExecuteXmlReader()
