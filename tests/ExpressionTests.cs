@@ -14,6 +14,7 @@ namespace Tdo.Tests
     {
         public TdoInt32 Id;
         public TdoString Name;
+        public TdoXml Badge;
 
         public PeopleTable()
         {
@@ -21,7 +22,8 @@ namespace Tdo.Tests
             EntityName = "People";
             Id = new TdoInt32(false, true, 1, 1, "", "Id", 0, true, true, this);
             Name = new TdoString(true, false, 0, 0, "", "Name", 50, false, false, this);
-            pTdoColumns = new ITdoColumn[] { Id, Name };
+            Badge = new TdoXml(true, false, 0, 0, "", "Badge", 0, false, false, this);
+            pTdoColumns = new ITdoColumn[] { Id, Name, Badge };
         }
     }
 
@@ -40,6 +42,8 @@ namespace Tdo.Tests
             PeopleTable t = new PeopleTable();
             string sql = Clause.Where((t.Id > 3 & t.Name == "a") | t.Id <= 9);
             AssertSql(@"WHERE \(\(\(\(\(People\.Id > " + P + @"\) AND \(People\.Name = " + P + @"\)\)\) OR \(People\.Id <= " + P + @"\)\)\) ", sql);
+            AssertSql(@"WHERE \(\( NOT \(People\.Id = " + P + @"\)\)\) ", Clause.Where(!(t.Id == 2)));
+            AssertSql(@"WHERE \(\(\(\( NOT \(People\.Id = " + P + @"\)\)\) AND \(People\.Name = " + P + @"\)\)\) ", Clause.Where(!(t.Id == 2) & t.Name == "a"));
         }
 
         [Fact]

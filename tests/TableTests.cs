@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Collections.Generic;
 using System.Data;
@@ -97,13 +98,16 @@ namespace Tdo.Tests
         public void InsertReadsIdentityUpdateAndDeletePickRowsByWhere()
         {
             TdoHelperBase helper = new TdoHelperBase(standIn.ConnectionString);
-            helper.ExecuteNonQuery("DROP TABLE IF EXISTS dbo.People; CREATE TABLE dbo.People (Id int IDENTITY(1,1) PRIMARY KEY, Name nvarchar(50) NULL)");
+            helper.ExecuteNonQuery("DROP TABLE IF EXISTS dbo.People");
             PeopleTable people = new PeopleTable();
             people.TdoHelper = helper;
+            Assert.Throws<SqlException>(() => people.SelectDataTable(Clause.Where(people.Id > 0)));
+            helper.ExecuteNonQuery("CREATE TABLE dbo.People (Id int IDENTITY(1,1) PRIMARY KEY, Name nvarchar(50) NULL, Badge xml NULL)");
             people.Name.Value = "ann";
             Assert.Equal(1, people.Insert());
             Assert.Equal(1, people.Id.Value);
             people.Name.Value = "bob";
+            people.Badge.Value = new SqlXml(XmlReader.Create(new StringReader("<b lang=\"en\"/>")));
             people.Insert();
             Assert.Equal(2, people.Id.Value);
             people.Name.Value = "ben";
@@ -112,6 +116,8 @@ namespace Tdo.Tests
             DataTable rows = people.SelectDataTable(Clause.Where(people.Name % "b%"));
             Assert.Equal(1, rows.Rows.Count);
             Assert.Equal("ben", rows.Rows[0]["Name"]);
+            Assert.True(people.SelectFirstRow(Clause.Where(people.Id == 2)));
+            Assert.Equal("<b lang=\"en\" />", people.Badge.Value.Value);
         }
 
         [Fact]
@@ -146,6 +152,8 @@ namespace Tdo.Tests
             SqlDataAdapter adapter;
             DataTable paid = orders.SelectDataTable(Clause.Where(orders.Paid == true & orders.Total > 20m), out adapter);
             Assert.Equal("cy", Assert.Single(paid.Rows.Cast<DataRow>())["Customer"]);
+            DataTable notBig = orders.SelectDataTable(Clause.Where(!(orders.Total > 20m) | orders.Customer == "cy") + Clause.OrderBy(orders.Id, OrderByOperator.Asc));
+            Assert.Equal(new[] { "ann", "cy" }, notBig.Rows.Cast<DataRow>().Select(row => (string)row["Customer"]).ToArray());
             Assert.NotNull(adapter.SelectCommand);
             Assert.Equal(25.5m, orders.SelectScalar(Clause.Where(orders.Customer % "b%"), orders.Total));
             Assert.Equal(2, orders.SelectIdentity(Clause.Where(orders.Customer == "bob")).Value);

@@ -303,7 +303,7 @@ namespace Tdo.Common.Entities
         /// Runs the select, fills a new DataTable and hands back the adapter.
         /// MissingSchemaAction.AddWithKey loads primary key information during Fill, which
         /// SqlCommandBuilder needs to produce update and delete commands. Queued parameters are
-        /// reset and the automatic connection released after the fill.
+        /// reset once they are on the command, and the automatic connection released after the fill.
         /// </summary>
         private DataTable SelectDataTable(string clauses, out SqlDataAdapter dataAdapter,
             SqlTransaction transaction, bool generateCommands, params ITdoColumn[] fields)
@@ -324,6 +324,9 @@ namespace Tdo.Common.Entities
             dataCommand.StatementCompleted +=
                 new StatementCompletedEventHandler(TdoHelper.internalStatementCompletedEventHandler);
             dataCommand.Parameters.AddRange(this.pTdoParameterCollection.ParameterCollection.ToArray());
+            // Reset is safe to call here because the parameters were already copied onto the
+            // command.
+            this.TdoParameterCollection.Reset();
             SqlDataAdapter localDataAdapter = new SqlDataAdapter(dataCommand);
             // Adapter events are routed to FillError, RowUpdated and RowUpdating on this entity,
             // so subscribers see them without holding the adapter.
@@ -391,7 +394,6 @@ namespace Tdo.Common.Entities
             // Returned through the out parameter so the caller can later push DataTable changes
             // with adapter Update.
             dataAdapter = localDataAdapter;
-            this.TdoParameterCollection.Reset();
             
             TdoHelper.UnPrepareAutomaticConnection();
             return localDataTable;

@@ -124,7 +124,8 @@ namespace Tdo.Common.TdoSqlExpressionDom
         public static TdoSqlExpression operator !( TdoSqlExpression expr )
         {
             // Negating Empty gives Empty. Otherwise the new node holds Empty on its left, which
-            // ToStringExpression renders as a bare opening parenthesis.
+            // ToStringExpression renders as an opening parenthesis that the nested right node's
+            // text closes.
             if ( expr == TdoSqlExpression.Empty )
                 return expr;
             return new TdoSqlExpression( TdoSqlExpression.Empty, SqlOperator.Not, expr );
@@ -183,12 +184,6 @@ namespace Tdo.Common.TdoSqlExpressionDom
             // Operator text comes from SqlOperatorHelper's string conversion. It may be replaced
             // below when the right side turns out to be NULL.
             op = (string)new SqlOperatorHelper( _this.Operator );
-
-            // Not opens a parenthesis after its keyword; the nested right node's text closes it.
-            if ( _this.Operator == SqlOperator.Not )
-            {
-                op += " (";
-            }
 
             //special cases...
             if ( _this.right is DBNull )

@@ -359,7 +359,8 @@ class TType
                     int tl = b.Length - 5; var utc = new DateTime(1, 1, 1).AddDays(b[tl] | b[tl + 1] << 8 | b[tl + 2] << 16).AddTicks(TimeUnits(b, 0, tl));
                     var off = TimeSpan.FromMinutes(BitConverter.ToInt16(b, tl + 3)); return new DateTimeOffset(utc + off, off);
                 }
-            case 0xE7: case 0xEF: case 0xF1: case 0x63: return Encoding.Unicode.GetString(b);
+            case 0xF1: return Encoding.Unicode.GetString(b).TrimStart('\uFEFF');
+            case 0xE7: case 0xEF: case 0x63: return Encoding.Unicode.GetString(b);
             case 0xA7: case 0xAF: case 0x23: return Encoding.Latin1.GetString(b);
             case 0xA5: case 0xAD: case 0x22: return b;
         }
