@@ -56,6 +56,11 @@ namespace Tdo.Common
 		}
 		#endregion
 
+		#region InnerAsyncResult
+		// The result SqlClient returned from Begin, which End methods are finished with
+		internal IAsyncResult pInnerAsyncResult;
+		#endregion
+
 		#endregion properties
 	}
 }

@@ -169,15 +169,18 @@ namespace Tdo.Tests
             Hashtable store = ((ITdoHelper)helper).SqlCommandAsyncStore;
             ItemProcedure add = new ItemProcedure(helper, "SpAsyncAdd").With("a", 1);
             ManualResetEvent called = new ManualResetEvent(false);
-            object seen = null;
-            helper.OpenConnection();
-            IAsyncResult result = add.BeginExecuteNonQuery(r => { seen = r.AsyncState; called.Set(); }, "state");
+            IAsyncResult seen = null;
+            add.BeginExecuteNonQuery(r => { seen = r; called.Set(); }, "state");
             Assert.Equal(1, store.Count);
             Assert.True(called.WaitOne(10000));
-            Assert.Equal("state", seen);
-            Assert.Equal(1, add.EndExecuteNonQuery(result));
+            Assert.Equal("state", seen.AsyncState);
+            Assert.Equal(1, add.EndExecuteNonQuery(seen));
             Assert.Empty(store);
+            Assert.Equal(ConnectionState.Closed, helper.Connection.State);
             AssertOutputs(add, 2, 1);
+            helper.OpenConnection();
+
+            IAsyncResult result;
 
             SqlParameterCollection outputs;
             result = add.With("b", 1).BeginExecuteReader(null, null, out outputs);

@@ -177,7 +177,8 @@ namespace Tdo.Tests
             helper.OpenConnection();
             List<object> states = new List<object>();
             AutoResetEvent called = new AutoResetEvent(false);
-            AsyncCallback done = result => { states.Add(result.AsyncState); called.Set(); };
+            IAsyncResult last = null;
+            AsyncCallback done = result => { states.Add(result.AsyncState); last = result; called.Set(); };
             orders.Customer.Value = "dee";
             orders.Total.Value = 5m;
             orders.Placed.Value = new DateTime(2026, 4, 5);
@@ -194,9 +195,9 @@ namespace Tdo.Tests
             IAsyncResult delete = orders.BeginDelete(done, "delete", Clause.Where(orders.Paid == false));
             Assert.True(called.WaitOne(10000));
             Assert.Equal(1, orders.EndDelete(delete));
-            IAsyncResult select = orders.BeginSelectDataReader(done, "select", Clause.Where(orders.Id > 2), orders.Customer);
+            orders.BeginSelectDataReader(done, "select", Clause.Where(orders.Id > 2), orders.Customer);
             Assert.True(called.WaitOne(10000));
-            using (SqlDataReader reader = orders.EndSelectDataReader(select))
+            using (SqlDataReader reader = orders.EndSelectDataReader(last))
             {
                 Assert.True(reader.Read());
                 Assert.Equal("cy", reader.GetString(0));
@@ -213,6 +214,32 @@ namespace Tdo.Tests
             Assert.Equal(0, ((ITdoHelper)helper).SqlCommandAsyncStore.Count);
             Assert.Throws<InvalidOperationException>(() => orders.EndDelete(delete));
             helper.CloseConnection();
+        }
+
+        [Fact]
+        public void AutomaticConnectionAndTransactionAreReleasedAfterEachStatement()
+        {
+            TdoHelperBase helper = new TdoHelperBase(standIn.ConnectionString);
+            OrdersTable orders = CreateOrders(helper);
+            helper.AutomaticTransaction = true;
+            Action released = () => { Assert.Equal(ConnectionState.Closed, helper.Connection.State); Assert.Null(helper.Transaction); };
+            Assert.Equal("bob", orders.SelectScalar(Clause.Where(orders.Id == 2), orders.Customer));
+            released();
+            Assert.Throws<SqlException>(() => orders.SelectIdentity(" WHERE NoSuchColumn = 1"));
+            released();
+            orders.Note.Value = "no customer";
+            Assert.Throws<SqlException>(() => orders.Insert());
+            released();
+            orders.Note.Value = "late";
+            Assert.Throws<SqlException>(() => orders.Update(" WHERE NoSuchColumn = 1"));
+            released();
+            Assert.Throws<SqlException>(() => orders.Delete(" WHERE NoSuchColumn = 1"));
+            released();
+            orders.Note.Value = "late";
+            Assert.Equal(1, orders.Update(Clause.Where(orders.Id == 2)));
+            Assert.Equal(1, orders.Delete(Clause.Where(orders.Id == 1)));
+            released();
+            Assert.Equal("late", helper.ExecuteScalar("SELECT Note FROM dbo.Orders WHERE Id = 2"));
         }
 
         [Fact]

@@ -527,8 +527,8 @@ namespace Tdo.Common.Entities
         /// <summary>
         /// Runs when the async command finishes: it releases the automatic transaction and
         /// connection, then calls the caller's callback with a TdoAsyncResult carrying the caller's
-        /// own state object. That wrapper's AsyncState is not a TdoStateObject, so End methods must
-        /// be given the IAsyncResult that Begin returned, not the one the callback receives.
+        /// own state object. The wrapper also carries the result Begin returned, so End methods
+        /// take either one.
         /// </summary>
         internal void internalAsyncCommandTerminated(IAsyncResult asyncResult) {
             TdoStateObject tdoState = asyncResult.AsyncState as TdoStateObject;
@@ -547,6 +547,7 @@ namespace Tdo.Common.Entities
                 asyncOperation.pAsyncWaitHandle = asyncResult.AsyncWaitHandle;
                 asyncOperation.pCompletedSynchronously = asyncResult.CompletedSynchronously;
                 asyncOperation.pIsCompleted = asyncResult.IsCompleted;
+                asyncOperation.pInnerAsyncResult = asyncResult;
                 tdoState.callBack(asyncOperation);
             }
         }
@@ -640,6 +641,10 @@ namespace Tdo.Common.Entities
             if (asyncResult == null) {
                 throw new System.ArgumentNullException("asyncResult", "value cannot be null");
             }
+            // A result handed to the caller's callback stands for the one Begin returned.
+            if (asyncResult is TdoAsyncResult) {
+                asyncResult = ((TdoAsyncResult)asyncResult).pInnerAsyncResult;
+            }
 
             TdoStateObject tdoState = asyncResult.AsyncState as TdoStateObject;
             if (tdoState == null) {
@@ -724,7 +729,7 @@ namespace Tdo.Common.Entities
 
             sqlSelectCommand += " " + clauses;
             // Automatic connection and transaction are prepared before the command is created and
-            // run.
+            // run, and released once it has run.
             this.TdoHelper.PrepareAutomaticConnection();
             this.TdoHelper.PrepareAutomaticTransaction();
             SqlCommand SelCommand = TdoHelper.CreateCommand(sqlSelectCommand, new SqlParameter[0]);
@@ -737,7 +742,15 @@ namespace Tdo.Common.Entities
             // Reset is safe to call here because the parameters were already copied onto the
             // command.
             this.TdoParameterCollection.Reset();
-            return SelCommand.ExecuteScalar();
+            try
+            {
+                return SelCommand.ExecuteScalar();
+            }
+            finally
+            {
+                this.TdoHelper.UnPrepareAutomaticTransaction();
+                this.TdoHelper.UnPrepareAutomaticConnection();
+            }
         }
         #endregion
         #region Specific Select Implementation Methods
@@ -867,8 +880,15 @@ namespace Tdo.Common.Entities
                 new StatementCompletedEventHandler(internalTdoCommandStatementCompleted);
             identityCommand.StatementCompleted +=
                 new StatementCompletedEventHandler(TdoHelper.internalStatementCompletedEventHandler);
-            object result = identityCommand.ExecuteScalar();
-            TdoHelper.UnPrepareAutomaticConnection();
+            object result;
+            try
+            {
+                result = identityCommand.ExecuteScalar();
+            }
+            finally
+            {
+                TdoHelper.UnPrepareAutomaticConnection();
+            }
             // No rows gives null and a NULL value gives DBNull; both map to SqlInt32.Null.
             if (result == null) {
                 return SqlInt32.Null;

@@ -339,8 +339,8 @@ namespace Tdo.Common.Programmability
         /// <summary>
         /// Completion routine given to SqlClient for every Begin call. It unwraps the
         /// TdoStateObject and, if the caller gave a callback, passes it a TdoAsyncResult. That
-        /// result carries the caller's own state object together with SqlClient's wait handle and
-        /// completion flags. Without a callback nothing happens here.
+        /// result carries the caller's own state object together with SqlClient's wait handle,
+        /// completion flags and result. Without a callback nothing happens here.
         /// </summary>
         private void internalAsyncCommandTerminated(IAsyncResult asyncResult)
         {
@@ -358,6 +358,7 @@ namespace Tdo.Common.Programmability
                 tdoAsyncResult.pAsyncWaitHandle = asyncResult.AsyncWaitHandle;
                 tdoAsyncResult.pCompletedSynchronously = asyncResult.CompletedSynchronously;
                 tdoAsyncResult.pIsCompleted = asyncResult.IsCompleted;
+                tdoAsyncResult.pInnerAsyncResult = asyncResult;
 
                 tdoStateObject.callBack(tdoAsyncResult);
             }
@@ -365,15 +366,18 @@ namespace Tdo.Common.Programmability
         #endregion
 
         /// <summary>
-        /// Finishes a call started by a Begin method. The IAsyncResult must be the one Begin
-        /// returned, whose AsyncState is the TdoStateObject, so that its Guid finds the command in
-        /// SqlCommandAsyncStore. The MethodName recorded at Begin time picks the matching
-        /// SqlCommand End method.
+        /// Finishes a call started by a Begin method. The IAsyncResult is the one Begin returned,
+        /// or the one the callback received, which carries it; its AsyncState is the
+        /// TdoStateObject, so that its Guid finds the command in SqlCommandAsyncStore. The
+        /// MethodName recorded at Begin time picks the matching SqlCommand End method, and a
+        /// non-query End releases the automatic transaction and connection.
         /// </summary>
         private object internalEndAsyncCommand(IAsyncResult asyncResult)
         {
                 if (asyncResult == null)
                     throw new ArgumentNullException("asyncResult", "value cannot be null");
+                if (asyncResult is TdoAsyncResult)
+                    asyncResult = ((TdoAsyncResult)asyncResult).pInnerAsyncResult;
 
                 TdoStateObject tdoStateObject = asyncResult.AsyncState as TdoStateObject;
                 if (tdoStateObject == null)
@@ -400,6 +404,8 @@ namespace Tdo.Common.Programmability
                         case "NonQuery":
                             int rowsnumber = cmd.EndExecuteNonQuery(asyncResult);
                             this.AssignOutputParameterValues(cmd);
+                            TdoHelper.UnPrepareAutomaticTransaction();
+                            TdoHelper.UnPrepareAutomaticConnection();
 
                             return rowsnumber;
                         case "XmlReader":

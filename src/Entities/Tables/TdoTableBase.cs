@@ -138,10 +138,10 @@ namespace Tdo.Common.Entities.Tables {
 
             try {
 
-                SqlCommand sqlDeleteCommand = TdoHelper.CreateCommand(sCommand);
-
                 TdoHelper.PrepareAutomaticConnection();
                 TdoHelper.PrepareAutomaticTransaction();
+
+                SqlCommand sqlDeleteCommand = TdoHelper.CreateCommand(sCommand);
 
                 sqlDeleteCommand.StatementCompleted += new StatementCompletedEventHandler(this.internalTdoCommandStatementCompleted);
                 sqlDeleteCommand.StatementCompleted += new StatementCompletedEventHandler(TdoHelper.internalStatementCompletedEventHandler);
@@ -181,10 +181,10 @@ namespace Tdo.Common.Entities.Tables {
 
             try {
 
-                sqlDeleteCommand = TdoHelper.CreateCommand(sCommand);
-
                 TdoHelper.PrepareAutomaticConnection();
                 TdoHelper.PrepareAutomaticTransaction();
+
+                sqlDeleteCommand = TdoHelper.CreateCommand(sCommand);
 
                 sqlDeleteCommand.StatementCompleted += new StatementCompletedEventHandler(this.internalTdoCommandStatementCompleted);
                 sqlDeleteCommand.StatementCompleted += new StatementCompletedEventHandler(TdoHelper.internalStatementCompletedEventHandler);
@@ -195,12 +195,11 @@ namespace Tdo.Common.Entities.Tables {
 
                 pLastaffectedrecords = sqlDeleteCommand.ExecuteNonQuery();
 
-                TdoHelper.UnPrepareAutomaticTransaction();
-                TdoHelper.UnPrepareAutomaticConnection();
-
                 return pLastaffectedrecords;
 
             } finally {
+                TdoHelper.UnPrepareAutomaticTransaction();
+                TdoHelper.UnPrepareAutomaticConnection();
                 this.EndEdit();
             }
 
@@ -402,6 +401,7 @@ namespace Tdo.Common.Entities.Tables {
                 }
             }
 
+            SqlDataReader dataReader = null;
             try {
 
                 SqlCommand sqlInsertCommand = TdoHelper.CreateCommand(sCommand);
@@ -412,7 +412,7 @@ namespace Tdo.Common.Entities.Tables {
                     }
                 }
 
-                SqlDataReader dataReader = sqlInsertCommand.ExecuteReader();
+                dataReader = sqlInsertCommand.ExecuteReader();
 
                 pLastaffectedrecords = dataReader.RecordsAffected;
 
@@ -439,14 +439,15 @@ namespace Tdo.Common.Entities.Tables {
                     pLastIdentity = -1;
                 }
 
-                dataReader.Close();
-
-                TdoHelper.UnPrepareAutomaticTransaction();
-                TdoHelper.UnPrepareAutomaticConnection();
-
                 return pLastaffectedrecords;
 
             } finally {
+                if (dataReader != null) {
+                    dataReader.Close();
+                }
+
+                TdoHelper.UnPrepareAutomaticTransaction();
+                TdoHelper.UnPrepareAutomaticConnection();
                 this.EndEdit();
             }
         }
@@ -484,10 +485,10 @@ namespace Tdo.Common.Entities.Tables {
 
             try {
 
-                SqlCommand sqlUpdateCommand = TdoHelper.CreateCommand(sCommand);
-
                 TdoHelper.PrepareAutomaticConnection();
                 TdoHelper.PrepareAutomaticTransaction();
+
+                SqlCommand sqlUpdateCommand = TdoHelper.CreateCommand(sCommand);
 
                 sqlUpdateCommand.StatementCompleted += new StatementCompletedEventHandler(this.internalTdoCommandStatementCompleted);
                 sqlUpdateCommand.StatementCompleted += new StatementCompletedEventHandler(TdoHelper.internalStatementCompletedEventHandler);
@@ -535,10 +536,10 @@ namespace Tdo.Common.Entities.Tables {
 
             try {
 
-                SqlCommand sqlUpdateCommand = TdoHelper.CreateCommand(sCommand);
-
                 TdoHelper.PrepareAutomaticConnection();
                 TdoHelper.PrepareAutomaticTransaction();
+
+                SqlCommand sqlUpdateCommand = TdoHelper.CreateCommand(sCommand);
 
                 sqlUpdateCommand.Parameters.AddRange(TdoParameterCollection.ParameterCollection.ToArray());
 
@@ -555,12 +556,11 @@ namespace Tdo.Common.Entities.Tables {
 
                 pLastaffectedrecords = sqlUpdateCommand.ExecuteNonQuery();
 
-                TdoHelper.UnPrepareAutomaticTransaction();
-                TdoHelper.UnPrepareAutomaticConnection();
-
                 return pLastaffectedrecords;
 
             } finally {
+                TdoHelper.UnPrepareAutomaticTransaction();
+                TdoHelper.UnPrepareAutomaticConnection();
                 this.EndEdit();
             }
 
