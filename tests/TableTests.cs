@@ -102,6 +102,7 @@ namespace Tdo.Tests
             PeopleTable people = new PeopleTable();
             people.TdoHelper = helper;
             Assert.Throws<SqlException>(() => people.SelectDataTable(Clause.Where(people.Id > 0)));
+            Assert.Equal(ConnectionState.Closed, helper.Connection.State);
             helper.ExecuteNonQuery("CREATE TABLE dbo.People (Id int IDENTITY(1,1) PRIMARY KEY, Name nvarchar(50) NULL, Badge xml NULL)");
             people.Name.Value = "ann";
             Assert.Equal(1, people.Insert());
@@ -174,7 +175,6 @@ namespace Tdo.Tests
         {
             TdoHelperBase helper = new TdoHelperBase(standIn.ConnectionString);
             OrdersTable orders = CreateOrders(helper);
-            helper.OpenConnection();
             List<object> states = new List<object>();
             AutoResetEvent called = new AutoResetEvent(false);
             IAsyncResult last = null;
@@ -195,6 +195,7 @@ namespace Tdo.Tests
             IAsyncResult delete = orders.BeginDelete(done, "delete", Clause.Where(orders.Paid == false));
             Assert.True(called.WaitOne(10000));
             Assert.Equal(1, orders.EndDelete(delete));
+            Assert.Equal(ConnectionState.Closed, helper.Connection.State);
             orders.BeginSelectDataReader(done, "select", Clause.Where(orders.Id > 2), orders.Customer);
             Assert.True(called.WaitOne(10000));
             using (SqlDataReader reader = orders.EndSelectDataReader(last))
@@ -224,6 +225,8 @@ namespace Tdo.Tests
             helper.AutomaticTransaction = true;
             Action released = () => { Assert.Equal(ConnectionState.Closed, helper.Connection.State); Assert.Null(helper.Transaction); };
             Assert.Equal("bob", orders.SelectScalar(Clause.Where(orders.Id == 2), orders.Customer));
+            released();
+            Assert.True(orders.Exists(Clause.Where(orders.Id == 2)));
             released();
             Assert.Throws<SqlException>(() => orders.SelectIdentity(" WHERE NoSuchColumn = 1"));
             released();

@@ -303,7 +303,8 @@ namespace Tdo.Common.Entities
         /// Runs the select, fills a new DataTable and hands back the adapter.
         /// MissingSchemaAction.AddWithKey loads primary key information during Fill, which
         /// SqlCommandBuilder needs to produce update and delete commands. Queued parameters are
-        /// reset once they are on the command, and the automatic connection released after the fill.
+        /// reset once they are on the command, and the automatic connection released after the fill,
+        /// even one that fails.
         /// </summary>
         private DataTable SelectDataTable(string clauses, out SqlDataAdapter dataAdapter,
             SqlTransaction transaction, bool generateCommands, params ITdoColumn[] fields)
@@ -389,13 +390,19 @@ namespace Tdo.Common.Entities
             // are loaded, and EndLoadData turns them back on.
             localDataTable.BeginLoadData();
             localDataAdapter.MissingSchemaAction = MissingSchemaAction.AddWithKey;
-            localDataAdapter.Fill(localDataTable);
+            try
+            {
+                localDataAdapter.Fill(localDataTable);
+            }
+            finally
+            {
+                TdoHelper.UnPrepareAutomaticConnection();
+            }
             localDataTable.EndLoadData();
             // Returned through the out parameter so the caller can later push DataTable changes
             // with adapter Update.
             dataAdapter = localDataAdapter;
             
-            TdoHelper.UnPrepareAutomaticConnection();
             return localDataTable;
         }
 
@@ -443,7 +450,7 @@ namespace Tdo.Common.Entities
         /// Selects with an empty column list, which gives "Entity.*", and
         /// CommandBehavior.SingleRow, and reports whether one row came back; clauses must carry the
         /// WHERE text. The reader is closed before the finally block releases the automatic
-        /// connection.
+        /// transaction and connection.
         /// </summary>
         public virtual bool Exists(string clauses)
         {
@@ -460,6 +467,7 @@ namespace Tdo.Common.Entities
             }
             finally
             {
+                TdoHelper.UnPrepareAutomaticTransaction();
                 TdoHelper.UnPrepareAutomaticConnection();
             }
         }
@@ -525,9 +533,9 @@ namespace Tdo.Common.Entities
             return innerOperation;
         }
         /// <summary>
-        /// Runs when the async command finishes: it releases the automatic transaction and
-        /// connection, then calls the caller's callback with a TdoAsyncResult carrying the caller's
-        /// own state object. The wrapper also carries the result Begin returned, so End methods
+        /// Runs when the async command finishes and calls the caller's callback with a
+        /// TdoAsyncResult carrying the caller's own state object; the automatic transaction and
+        /// connection stay in use until the End method has read the result. The wrapper also carries the result Begin returned, so End methods
         /// take either one.
         /// </summary>
         internal void internalAsyncCommandTerminated(IAsyncResult asyncResult) {
@@ -537,9 +545,6 @@ namespace Tdo.Common.Entities
                 // as its state.
                 throw new System.InvalidProgramException("Tdo Internal Error in internalAsyncCommandTerminated. Cannot retrieve TdoStateObject. Please report this error at Tdo Staff.");
             }
-
-            this.TdoHelper.UnPrepareAutomaticTransaction();
-            this.TdoHelper.UnPrepareAutomaticConnection();
 
             if (tdoState.callBack != null) {
                 TdoAsyncResult asyncOperation = new TdoAsyncResult();

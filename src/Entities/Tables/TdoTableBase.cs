@@ -316,46 +316,50 @@ namespace Tdo.Common.Entities.Tables {
 
             SqlDataReader sqlDataReader = (SqlDataReader)this.internalEndAsyncCommand(asyncResult);
 
-            pLastaffectedrecords = sqlDataReader.RecordsAffected;
+            try {
 
-            ITdoColumn identityColumn = null;
+                pLastaffectedrecords = sqlDataReader.RecordsAffected;
 
-            foreach (ITdoColumn column in pTdoColumns) {
-                if (column.AutoIncrement == true) {
-                    identityColumn = column;
-                    break;
+                ITdoColumn identityColumn = null;
+
+                foreach (ITdoColumn column in pTdoColumns) {
+                    if (column.AutoIncrement == true) {
+                        identityColumn = column;
+                        break;
+                    }
                 }
-            }
 
-            if (identityColumn != null) {
+                if (identityColumn != null) {
 
-                sqlDataReader.Read();
-                pLastIdentity = Convert.ToInt32(sqlDataReader[0]);
+                    sqlDataReader.Read();
+                    pLastIdentity = Convert.ToInt32(sqlDataReader[0]);
 
-                if (identityColumn.SqlDbType == SqlDbType.Int) {
-                    identityColumn.ObjectValue = Convert.ToInt32(sqlDataReader[0]);
-                } else if (identityColumn.SqlDbType == SqlDbType.BigInt) {
-                    identityColumn.ObjectValue = Convert.ToInt64(sqlDataReader[0]);
-                } else if (identityColumn.SqlDbType == SqlDbType.SmallInt) {
-                    identityColumn.ObjectValue = Convert.ToInt16(sqlDataReader[0]);
-                } else if (identityColumn.SqlDbType == SqlDbType.TinyInt) {
-                    identityColumn.ObjectValue = Convert.ToByte(sqlDataReader[0]);
-                } else if (identityColumn.SqlDbType == SqlDbType.Decimal) {
-                    identityColumn.ObjectValue = Convert.ToDecimal(sqlDataReader[0]);
+                    if (identityColumn.SqlDbType == SqlDbType.Int) {
+                        identityColumn.ObjectValue = Convert.ToInt32(sqlDataReader[0]);
+                    } else if (identityColumn.SqlDbType == SqlDbType.BigInt) {
+                        identityColumn.ObjectValue = Convert.ToInt64(sqlDataReader[0]);
+                    } else if (identityColumn.SqlDbType == SqlDbType.SmallInt) {
+                        identityColumn.ObjectValue = Convert.ToInt16(sqlDataReader[0]);
+                    } else if (identityColumn.SqlDbType == SqlDbType.TinyInt) {
+                        identityColumn.ObjectValue = Convert.ToByte(sqlDataReader[0]);
+                    } else if (identityColumn.SqlDbType == SqlDbType.Decimal) {
+                        identityColumn.ObjectValue = Convert.ToDecimal(sqlDataReader[0]);
+                    } else {
+                        throw new System.InvalidCastException("Error during IDENTITY retrieve. " + sqlDataReader[0].GetType().FullName + " is unsupported.");
+                    }
+
                 } else {
-                    throw new System.InvalidCastException("Error during IDENTITY retrieve. " + sqlDataReader[0].GetType().FullName + " is unsupported.");
+                    pLastIdentity = -1;
                 }
 
-            } else {
-                pLastIdentity = -1;
+                return pLastaffectedrecords;
+
+            } finally {
+                sqlDataReader.Close();
+
+                TdoHelper.UnPrepareAutomaticTransaction();
+                TdoHelper.UnPrepareAutomaticConnection();
             }
-
-            sqlDataReader.Close();
-
-            TdoHelper.UnPrepareAutomaticTransaction();
-            TdoHelper.UnPrepareAutomaticConnection();
-            
-            return pLastaffectedrecords;
 
         }
 
