@@ -64,9 +64,10 @@ namespace Tdo.Common
         /// <param name="fileName"></param>
         public static void WriteTdoEntityXml<TdoEntityType>(TdoEntityType tdoEntityToSerialize, string fileName) where TdoEntityType : ITdoEntity
         {
-            System.IO.FileStream stream = new System.IO.FileStream(fileName, System.IO.FileMode.Create);
-            WriteTdoEntityXml<TdoEntityType>(tdoEntityToSerialize, stream);
-            stream.Close();
+            using (System.IO.FileStream stream = new System.IO.FileStream(fileName, System.IO.FileMode.Create))
+            {
+                WriteTdoEntityXml<TdoEntityType>(tdoEntityToSerialize, stream);
+            }
         }
 
         /// <summary>
@@ -117,10 +118,11 @@ namespace Tdo.Common
         public static TdoEntityType ReadTdoEntityFromXml<TdoEntityType>(string fileName) where TdoEntityType : ITdoEntity
         {
             System.Xml.Serialization.XmlSerializer serializer = new XmlSerializer(typeof(TdoEntityType));
-            System.IO.FileStream stream = new System.IO.FileStream(fileName, System.IO.FileMode.Open);
-            TdoEntityType objRet = (TdoEntityType)serializer.Deserialize(stream);
-            stream.Close();
-            return  objRet;
+            using (System.IO.FileStream stream = new System.IO.FileStream(fileName, System.IO.FileMode.Open))
+            {
+                TdoEntityType objRet = (TdoEntityType)serializer.Deserialize(stream);
+                return  objRet;
+            }
         }
 
 
@@ -170,9 +172,10 @@ namespace Tdo.Common
         public static void WriteTdoHelperToXml<TdoHelperType>(TdoHelperType tdoHelperToSerialize, string fileName) where TdoHelperType : ITdoHelper
         {
             System.Xml.Serialization.XmlSerializer serializer = new XmlSerializer(typeof(TdoHelperType));
-            System.IO.FileStream stream = new System.IO.FileStream(fileName, System.IO.FileMode.Create);
-            serializer.Serialize(stream, tdoHelperToSerialize);
-            stream.Close();
+            using (System.IO.FileStream stream = new System.IO.FileStream(fileName, System.IO.FileMode.Create))
+            {
+                serializer.Serialize(stream, tdoHelperToSerialize);
+            }
         }
 
         /// <summary>
@@ -221,10 +224,11 @@ namespace Tdo.Common
         public static TdoHelperType ReadTdoHelperFromXml<TdoHelperType>(string fileName) where TdoHelperType : ITdoHelper
         {
             System.Xml.Serialization.XmlSerializer serializer = new XmlSerializer(typeof(TdoHelperType));
-            System.IO.FileStream stream = new System.IO.FileStream(fileName, System.IO.FileMode.Open);
-            TdoHelperType objRet = (TdoHelperType)serializer.Deserialize(stream);
-            stream.Close();
-            return objRet;
+            using (System.IO.FileStream stream = new System.IO.FileStream(fileName, System.IO.FileMode.Open))
+            {
+                TdoHelperType objRet = (TdoHelperType)serializer.Deserialize(stream);
+                return objRet;
+            }
         }
 
 

@@ -44,6 +44,7 @@ namespace Tdo.Tests
             AssertSql(@"WHERE \(\(\(\(\(People\.Id > " + P + @"\) AND \(People\.Name = " + P + @"\)\)\) OR \(People\.Id <= " + P + @"\)\)\) ", sql);
             AssertSql(@"WHERE \(\( NOT \(People\.Id = " + P + @"\)\)\) ", Clause.Where(!(t.Id == 2)));
             AssertSql(@"WHERE \(\(\(\( NOT \(People\.Id = " + P + @"\)\)\) AND \(People\.Name = " + P + @"\)\)\) ", Clause.Where(!(t.Id == 2) & t.Name == "a"));
+            (TdoSqlExpression.Empty & TdoSqlExpression.Empty).Dispose();
         }
 
         [Fact]

@@ -157,6 +157,7 @@ namespace Tdo.Tests
             Assert.Equal(new[] { "ann", "cy" }, notBig.Rows.Cast<DataRow>().Select(row => (string)row["Customer"]).ToArray());
             Assert.NotNull(adapter.SelectCommand);
             Assert.Equal(25.5m, orders.SelectScalar(Clause.Where(orders.Customer % "b%"), orders.Total));
+            Assert.Equal("bob", orders.SelectScalar(Clause.Where(orders.Id == new TdoWhereRange(1u, 2u) & orders.Id == new object[] { (sbyte)2, 3UL }), orders.Customer));
             Assert.Equal(2, orders.SelectIdentity(Clause.Where(orders.Customer == "bob")).Value);
             XmlReader xml = orders.SelectXmlReader(Clause.Where(orders.Id == 3), "for xml auto", orders.Customer);
             xml.Read();

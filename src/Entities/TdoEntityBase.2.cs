@@ -185,6 +185,7 @@ namespace Tdo.Common.Entities {
             command.StatementCompleted += new StatementCompletedEventHandler(this.internalTdoCommandStatementCompleted);
             command.StatementCompleted += new StatementCompletedEventHandler(this.TdoHelper.internalStatementCompletedEventHandler);
             command.Parameters.AddRange(pTdoParameterCollection.ParameterCollection.ToArray());
+            pTdoParameterCollection.Reset();
             SqlDataAdapter dataAdapt = new SqlDataAdapter(command);
             dataAdapt.FillError += new FillErrorEventHandler(internalFillErrorEventHandler);
             dataAdapt.RowUpdated += new SqlRowUpdatedEventHandler(this.internalRowUpdatedEventHandler);
@@ -226,11 +227,14 @@ namespace Tdo.Common.Entities {
             }
             result.BeginLoadData();
             dataAdapt.MissingSchemaAction = MissingSchemaAction.AddWithKey;
-            dataAdapt.Fill(result);
+            try {
+                dataAdapt.Fill(result);
+            }
+            finally {
+                this.TdoHelper.UnPrepareAutomaticConnection();
+            }
             result.EndLoadData();
             dataAdapter = dataAdapt;
-            pTdoParameterCollection.Reset();
-            this.TdoHelper.UnPrepareAutomaticConnection();
             return result;
         }
 
@@ -275,6 +279,7 @@ namespace Tdo.Common.Entities {
             }
             finally
             {
+                this.TdoHelper.UnPrepareAutomaticTransaction();
                 this.TdoHelper.UnPrepareAutomaticConnection();
             }
         }
@@ -323,14 +328,13 @@ namespace Tdo.Common.Entities {
             TdoStateObject asyncState = asyncResult.AsyncState as TdoStateObject;
             if (asyncState == null)
                 throw new InvalidProgramException("Tdo Internal Error in internalAsyncCommandTerminated. Cannot retrieve TdoStateObject. Please report this error at Tdo Staff.");
-            this.TdoHelper.UnPrepareAutomaticTransaction();
-            this.TdoHelper.UnPrepareAutomaticConnection();
             if(asyncState.callBack != null) {
                 TdoAsyncResult result = new TdoAsyncResult();
                 result.pAsyncState = asyncState.StateObject;
                 result.pAsyncWaitHandle = asyncResult.AsyncWaitHandle;
                 result.pCompletedSynchronously = asyncResult.CompletedSynchronously;
                 result.pIsCompleted = asyncResult.IsCompleted;
+                result.pInnerAsyncResult = asyncResult;
                 asyncState.callBack(result);
             }
         }
@@ -379,6 +383,8 @@ namespace Tdo.Common.Entities {
         internal Object internalEndAsyncCommand(IAsyncResult asyncResult) {
             if (asyncResult == null)
                 throw new ArgumentNullException("asyncResult", "value cannot be null");
+            if (asyncResult is TdoAsyncResult)
+                asyncResult = ((TdoAsyncResult)asyncResult).pInnerAsyncResult;
             TdoStateObject asyncState = asyncResult.AsyncState as TdoStateObject;
             if (asyncState == null)
                 throw new InvalidCastException("asyncResult is not the same returned object from Begin method.");
@@ -436,7 +442,13 @@ namespace Tdo.Common.Entities {
             command.StatementCompleted += new StatementCompletedEventHandler(this.TdoHelper.internalStatementCompletedEventHandler);
             command.Parameters.AddRange(pTdoParameterCollection.ParameterCollection.ToArray());
             pTdoParameterCollection.Reset();
-            return command.ExecuteScalar();
+            try {
+                return command.ExecuteScalar();
+            }
+            finally {
+                this.TdoHelper.UnPrepareAutomaticTransaction();
+                this.TdoHelper.UnPrepareAutomaticConnection();
+            }
         }
 
         private SqlDataReader SelectDataReader(string clauses, string fields, CommandBehavior commandBehavior) {
@@ -540,8 +552,13 @@ namespace Tdo.Common.Entities {
             pTdoParameterCollection.Reset();
             command.StatementCompleted += new StatementCompletedEventHandler(this.internalTdoCommandStatementCompleted);
             command.StatementCompleted += new StatementCompletedEventHandler(this.TdoHelper.internalStatementCompletedEventHandler);
-            Object returnValue = command.ExecuteScalar();
-            this.TdoHelper.UnPrepareAutomaticConnection();
+            Object returnValue;
+            try {
+                returnValue = command.ExecuteScalar();
+            }
+            finally {
+                this.TdoHelper.UnPrepareAutomaticConnection();
+            }
             if (returnValue == null || returnValue == System.DBNull.Value)
                 return SqlInt32.Null;
             return new SqlInt32(Convert.ToInt32(returnValue));

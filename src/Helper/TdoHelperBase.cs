@@ -694,7 +694,6 @@ namespace Tdo.Common.Helper
                 tdoTableBase.pTdoParameterCollection.ParameterCollection.Clear();
             }
             SqlDataAdapter da = new SqlDataAdapter(cmd);
-            da.SelectCommand.StatementCompleted += new StatementCompletedEventHandler(((ITdoHelper)this).internalStatementCompletedEventHandler);
             da.FillError += new FillErrorEventHandler(internalFillErrorEventHandler);
             da.RowUpdated += new SqlRowUpdatedEventHandler(internalRowUpdatedEventHandler);
             da.RowUpdating += new SqlRowUpdatingEventHandler(internalRowUpdatingEventHandler);
@@ -880,7 +879,7 @@ namespace Tdo.Common.Helper
                 {
                     this.pTransaction.Dispose();
                 }
-                if (this.pConnection.State == ConnectionState.Open)
+                if (this.pConnection != null && this.pConnection.State == ConnectionState.Open)
                 {
                     this.pConnection.Close();
                 }
@@ -1018,14 +1017,16 @@ namespace Tdo.Common.Helper
 				Disposed(sender, e);
 		}
         /// <summary>
-        /// Runs after the serialized fields are restored. Re-setting ConnectionString rebuilds the
-        /// NonSerialized connection and its StateChange hook. If the last recorded state was Open,
-        /// OpenConnection reopens the connection; any other recorded state is normalized to Closed.
-        /// Nothing is rebuilt when the string is null or empty.
+        /// Runs after the serialized fields are restored. It makes a new async command store, and
+        /// re-setting ConnectionString rebuilds the NonSerialized connection and its StateChange
+        /// hook. If the last recorded state was Open, OpenConnection reopens the connection; any
+        /// other recorded state is normalized to Closed. The connection is not rebuilt when the
+        /// string is null or empty.
         /// </summary>
         [System.Runtime.Serialization.OnDeserialized()]
         private void OnDeserializedMethod(System.Runtime.Serialization.StreamingContext context)
         {
+            this.pSqlCommandAsyncStore = Hashtable.Synchronized(new Hashtable());
             if (!string.IsNullOrEmpty(this.pConnectionString))
             {
                 this.ConnectionString = this.pConnectionString;

@@ -232,11 +232,12 @@ namespace Tdo.Common.TdoSqlExpressionDom
                 case "Int16":
                     goto case "Int32";
                 case "Int32":
-                    // Shared by all numeric types, which jump here. The boxed value goes straight
-                    // into SqlParameter, which infers the SQL type from the CLR type: a long gives
-                    // BigInt and a decimal gives Decimal.
+                    // Shared by all numeric types, which jump here. The boxed value goes into
+                    // SqlParameter, which infers the SQL type from the CLR type: a long gives
+                    // BigInt and a decimal gives Decimal; ParameterValue turns the types it has no
+                    // mapping for into decimal.
                     right = _this.WhereParameterCollection.NextParamName();
-                    sqlparam = new SqlParameter( right, _this.right );
+                    sqlparam = new SqlParameter( right, ParameterValue( _this.right ) );
                     sqlparam.SourceColumn = left;
                     _this.WhereParameterCollection.ParameterCollection.Add( sqlparam );
                     break;
@@ -320,7 +321,7 @@ namespace Tdo.Common.TdoSqlExpressionDom
                                     SqlParameter tempParam;
                                     string paramName = _this.WhereParameterCollection.NextParamName();
                                     right += paramName + ",";
-                                    tempParam = new SqlParameter( paramName, temp.setOfValues[i] );
+                                    tempParam = new SqlParameter( paramName, ParameterValue( temp.setOfValues[i] ) );
                                     _this.WhereParameterCollection.ParameterCollection.Add( tempParam );
                                     break;
                                 }
@@ -378,10 +379,10 @@ namespace Tdo.Common.TdoSqlExpressionDom
                             rangeparam = _this.WhereParameterCollection.NextParamName();
                             rangeparam2 = _this.WhereParameterCollection.NextParamName();
                             right = rangeparam + " AND " + rangeparam2;
-                            sqlparam = new SqlParameter( rangeparam, ( (TdoWhereRange)_this.right ).From );
+                            sqlparam = new SqlParameter( rangeparam, ParameterValue( ( (TdoWhereRange)_this.right ).From ) );
                             sqlparam.SourceColumn = left;
                             _this.WhereParameterCollection.ParameterCollection.Add( sqlparam );
-                            sqlparam = new SqlParameter( rangeparam2, ( (TdoWhereRange)_this.right ).To );
+                            sqlparam = new SqlParameter( rangeparam2, ParameterValue( ( (TdoWhereRange)_this.right ).To ) );
                             sqlparam.SourceColumn = left;
                             _this.WhereParameterCollection.ParameterCollection.Add( sqlparam );
                             break;
@@ -451,14 +452,31 @@ namespace Tdo.Common.TdoSqlExpressionDom
         }
 
         /// <summary>
+        /// SqlParameter has no SQL type for sbyte and the unsigned integers, so those values are
+        /// sent as decimal; any other value is returned as it is.
+        /// </summary>
+        private static object ParameterValue( object value )
+        {
+            if ( value is sbyte || value is ushort || value is uint || value is ulong )
+            {
+                return Convert.ToDecimal( value );
+            }
+            return value;
+        }
+
+        /// <summary>
         /// Resets the collection this node was built with, which clears the parameters that
-        /// rendering added. Any other node built over the same collection sees the reset too.
+        /// rendering added; Empty has none to reset. Any other node built over the same collection
+        /// sees the reset too.
         /// </summary>
         public void Dispose()
         {
-            //Clear parameters...
+            //Clear parameters... Empty has no collection.
 
-            whereparametercollection.Reset();
+            if ( whereparametercollection != null )
+            {
+                whereparametercollection.Reset();
+            }
         }      
         //Public Methods End 
     }

@@ -151,9 +151,9 @@ namespace Tdo.Common.Entities.Tables
 
             try
             {
-               SqlCommand deleteCommand = TdoHelper.CreateCommand(sqlCommandText);
                TdoHelper.PrepareAutomaticConnection();
                TdoHelper.PrepareAutomaticTransaction();
+               SqlCommand deleteCommand = TdoHelper.CreateCommand(sqlCommandText);
 
                deleteCommand.StatementCompleted += new StatementCompletedEventHandler(internalTdoCommandStatementCompleted);
                deleteCommand.StatementCompleted += new StatementCompletedEventHandler(TdoHelper.internalStatementCompletedEventHandler);
@@ -187,9 +187,9 @@ namespace Tdo.Common.Entities.Tables
 
             try
             {
-               deleteCommand = TdoHelper.CreateCommand(sqlCommandText);
                TdoHelper.PrepareAutomaticConnection();
                TdoHelper.PrepareAutomaticTransaction();
+               deleteCommand = TdoHelper.CreateCommand(sqlCommandText);
 
                deleteCommand.StatementCompleted += new StatementCompletedEventHandler(internalTdoCommandStatementCompleted);
                deleteCommand.StatementCompleted += new StatementCompletedEventHandler(TdoHelper.internalStatementCompletedEventHandler);
@@ -199,12 +199,12 @@ namespace Tdo.Common.Entities.Tables
 
                pLastaffectedrecords = deleteCommand.ExecuteNonQuery();
 
-               TdoHelper.UnPrepareAutomaticTransaction();
-               TdoHelper.UnPrepareAutomaticConnection();
                return pLastaffectedrecords;
             }
             finally
             {
+               TdoHelper.UnPrepareAutomaticTransaction();
+               TdoHelper.UnPrepareAutomaticConnection();
                this.EndEdit();
             }
          }
@@ -348,6 +348,7 @@ namespace Tdo.Common.Entities.Tables
 
          #region --- Using SqlDataReader
 
+			SqlDataReader dbReader = null;
 			try
 			{
 		   SqlCommand dbCommand = TdoHelper.CreateCommand(sqlCommandText);
@@ -361,7 +362,7 @@ namespace Tdo.Common.Entities.Tables
                dbCommand.Parameters.AddWithValue(column.ColumnNameForParameter, column.ObjectValue);
             }
          }
-			SqlDataReader dbReader = dbCommand.ExecuteReader();
+			dbReader = dbCommand.ExecuteReader();
 			pLastaffectedrecords = dbReader.RecordsAffected;
 			if(autoincrementColumn != null)
 			{
@@ -393,14 +394,15 @@ namespace Tdo.Common.Entities.Tables
 			{
 				pLastIdentity = -1;
 			}
-			dbReader.Close();
-			TdoHelper.UnPrepareAutomaticTransaction();
-			TdoHelper.UnPrepareAutomaticConnection();
          #endregion --- Using SqlDataReader
 			return pLastaffectedrecords;
 			}
 			finally
 			{
+				if (dbReader != null)
+					dbReader.Close();
+				TdoHelper.UnPrepareAutomaticTransaction();
+				TdoHelper.UnPrepareAutomaticConnection();
 				this.EndEdit();
 			}
 		}
@@ -435,9 +437,9 @@ namespace Tdo.Common.Entities.Tables
             sqlCommandText = sqlCommandText + " " + clauses;
             try
             {
-                SqlCommand updateCommand = TdoHelper.CreateCommand(sqlCommandText);
                 TdoHelper.PrepareAutomaticConnection();
                 TdoHelper.PrepareAutomaticTransaction();
+                SqlCommand updateCommand = TdoHelper.CreateCommand(sqlCommandText);
                 updateCommand.StatementCompleted += new StatementCompletedEventHandler(internalTdoCommandStatementCompleted);
                 updateCommand.StatementCompleted += new StatementCompletedEventHandler(TdoHelper.internalStatementCompletedEventHandler);
 
@@ -484,9 +486,9 @@ namespace Tdo.Common.Entities.Tables
 			sqlCommandText = sqlCommandText + " " + clauses;
 			try
 			{
-				SqlCommand updateCommand = TdoHelper.CreateCommand(sqlCommandText);
 				TdoHelper.PrepareAutomaticConnection();
 				TdoHelper.PrepareAutomaticTransaction();
+				SqlCommand updateCommand = TdoHelper.CreateCommand(sqlCommandText);
 				updateCommand.Parameters.AddRange(TdoParameterCollection.ParameterCollection.ToArray());
 				updateCommand.StatementCompleted += new StatementCompletedEventHandler(internalTdoCommandStatementCompleted);
 				updateCommand.StatementCompleted += new StatementCompletedEventHandler(TdoHelper.internalStatementCompletedEventHandler);
@@ -497,12 +499,12 @@ namespace Tdo.Common.Entities.Tables
 				}
 				TdoParameterCollection.Reset();
 				pLastaffectedrecords = updateCommand.ExecuteNonQuery();
-				TdoHelper.UnPrepareAutomaticTransaction();
-				TdoHelper.UnPrepareAutomaticConnection();
 				return pLastaffectedrecords;
 			}
 			finally
 			{
+				TdoHelper.UnPrepareAutomaticTransaction();
+				TdoHelper.UnPrepareAutomaticConnection();
 				this.EndEdit();
 			}
 		}
@@ -533,54 +535,60 @@ namespace Tdo.Common.Entities.Tables
         {
             SqlDataReader dbReader = (SqlDataReader)this.internalEndAsyncCommand(asyncResult);
 
-            pLastaffectedrecords = dbReader.RecordsAffected;
-
-            /* Get the first identity column */
-            ITdoColumn autoincrementColumn = null;
-
-            foreach (ITdoColumn column in pTdoColumns)
+            try
             {
-                if (column.AutoIncrement)
-                {
-                    autoincrementColumn = column;
-                    break;
-                }
-            }
+                pLastaffectedrecords = dbReader.RecordsAffected;
 
-            if (autoincrementColumn != null)
-            {
+                /* Get the first identity column */
+                ITdoColumn autoincrementColumn = null;
 
-                dbReader.Read();
-                pLastIdentity = Convert.ToInt32(dbReader[0]);
-                if (autoincrementColumn.SqlDbType == SqlDbType.Int)
+                foreach (ITdoColumn column in pTdoColumns)
                 {
-                    autoincrementColumn.ObjectValue = Convert.ToInt32(dbReader[0]);
+                    if (column.AutoIncrement)
+                    {
+                        autoincrementColumn = column;
+                        break;
+                    }
                 }
-                else if (autoincrementColumn.SqlDbType == SqlDbType.BigInt)
+
+                if (autoincrementColumn != null)
                 {
-                    autoincrementColumn.ObjectValue = Convert.ToInt64(dbReader[0]);
-                }
-                else if (autoincrementColumn.SqlDbType == SqlDbType.SmallInt)
-                {
-                    autoincrementColumn.ObjectValue = Convert.ToInt16(dbReader[0]);
-                }
-                else if (autoincrementColumn.SqlDbType == SqlDbType.TinyInt)
-                {
-                    autoincrementColumn.ObjectValue = Convert.ToByte(dbReader[0]);
+
+                    dbReader.Read();
+                    pLastIdentity = Convert.ToInt32(dbReader[0]);
+                    if (autoincrementColumn.SqlDbType == SqlDbType.Int)
+                    {
+                        autoincrementColumn.ObjectValue = Convert.ToInt32(dbReader[0]);
+                    }
+                    else if (autoincrementColumn.SqlDbType == SqlDbType.BigInt)
+                    {
+                        autoincrementColumn.ObjectValue = Convert.ToInt64(dbReader[0]);
+                    }
+                    else if (autoincrementColumn.SqlDbType == SqlDbType.SmallInt)
+                    {
+                        autoincrementColumn.ObjectValue = Convert.ToInt16(dbReader[0]);
+                    }
+                    else if (autoincrementColumn.SqlDbType == SqlDbType.TinyInt)
+                    {
+                        autoincrementColumn.ObjectValue = Convert.ToByte(dbReader[0]);
+                    }
+                    else
+                    {
+                        throw new InvalidCastException("Error during IDENTITY retrieve. " + dbReader[0].GetType().FullName + " is unsupported.");
+                    }
                 }
                 else
                 {
-                    throw new InvalidCastException("Error during IDENTITY retrieve. " + dbReader[0].GetType().FullName + " is unsupported.");
+                    pLastIdentity = -1;
                 }
+                return pLastaffectedrecords;
             }
-            else
+            finally
             {
-                pLastIdentity = -1;
+                dbReader.Close();
+                TdoHelper.UnPrepareAutomaticTransaction();
+                TdoHelper.UnPrepareAutomaticConnection();
             }
-            dbReader.Close();
-            TdoHelper.UnPrepareAutomaticTransaction();
-            TdoHelper.UnPrepareAutomaticConnection();
-            return pLastaffectedrecords;
         }
         #endregion pragma region 'Saving ... aka Insert and Update'
 
