@@ -95,6 +95,29 @@ namespace Tdo.Tests
         }
 
         [Fact]
+        public void ObjectValueTakesWhatAnotherColumnsObjectValueGives()
+        {
+            ITdoColumn[][] pairs =
+            {
+                new ITdoColumn[] { new TdoBinary(new SqlBinary(new byte[] { 1, 2 }), "b"), new TdoBinary() },
+                new ITdoColumn[] { new TdoDateTime(new SqlDateTime(2026, 1, 2), "d"), new TdoDateTime() },
+                new ITdoColumn[] { new TdoGuid(new SqlGuid(Guid.NewGuid()), "g"), new TdoGuid() },
+                new ITdoColumn[] { new TdoInt16(new SqlInt16(7), "s"), new TdoInt16() },
+                new ITdoColumn[] { new TdoInt32(new SqlInt32(8), "i"), new TdoInt32() },
+                new ITdoColumn[] { new TdoInt64(SqlInt64.Null, "l"), new TdoInt64(new SqlInt64(9), "m") },
+                new ITdoColumn[] { new TdoDouble(new SqlDouble(1.5), "f"), new TdoDouble() },
+            };
+            foreach (ITdoColumn[] pair in pairs)
+            {
+                pair[1].ObjectValue = pair[0].ObjectValue;
+                Assert.Equal(pair[0].ObjectValue, pair[1].ObjectValue);
+            }
+            PeopleTable t = new PeopleTable();
+            t.Badge.ObjectValue = "<b/>";
+            Assert.True(t.Badge.Modified);
+        }
+
+        [Fact]
         public void CancelEditRestoresTheValueBeforeTheEdit()
         {
             PeopleTable t = new PeopleTable();

@@ -20,7 +20,7 @@ namespace Tdo.Common.TdoTypes
         {
             Caption = ColumnName = columnAlias;
             actualValue = ClonedValue(value);
-            IsConstant = true;
+            base.IsConstant = true;
         }
         public TdoBinary(bool allowDBNull,
             bool autoIncrement,
@@ -57,6 +57,8 @@ namespace Tdo.Common.TdoTypes
             }
             set
             {
+                // A SqlBinary, as the getter gives, is taken as its value.
+                if (value is SqlBinary) value = ((SqlBinary)value).IsNull ? null : (object)((SqlBinary)value).Value;
                 if (value != null && value != DBNull.Value)
                     actualValue = new SqlBinary((Byte[])value);
                 else

@@ -57,6 +57,8 @@ namespace Tdo.Common.TdoTypes
             }
             set
             {
+                // A SqlBoolean, as the getter gives, is taken as its value.
+                if (value is SqlBoolean) value = ((SqlBoolean)value).IsNull ? null : (object)((SqlBoolean)value).Value;
                 if (value != null && value != DBNull.Value)
                     actualValue = new SqlBoolean((Boolean)value);
                 else

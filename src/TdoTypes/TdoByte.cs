@@ -58,6 +58,8 @@ namespace Tdo.Common.TdoTypes
             }
             set
             {
+                // A SqlByte, as the getter gives, is taken as its value.
+                if (value is SqlByte) value = ((SqlByte)value).IsNull ? null : (object)((SqlByte)value).Value;
                 if (value != null && value != DBNull.Value)
                     actualValue = new SqlByte((Byte)value);
                 else

@@ -170,6 +170,8 @@ namespace Tdo.Common.TdoTypes
 			get {return actualValue;}
 			set
 			{
+				// A SqlDateTime, as the getter gives, is taken as its value.
+				if (value is SqlDateTime) value = ((SqlDateTime)value).IsNull ? null : (object)((SqlDateTime)value).Value;
 				if(value != null && value != DBNull.Value)
 					actualValue = new SqlDateTime((DateTime)value);
 				else

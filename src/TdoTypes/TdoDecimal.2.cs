@@ -78,6 +78,8 @@ namespace Tdo.Common.TdoTypes
 			}
 			set
 			{
+				// A SqlDecimal, as the getter gives, is taken as its value.
+				if (value is SqlDecimal) value = ((SqlDecimal)value).IsNull ? null : (object)((SqlDecimal)value).Value;
 				if (value != null && value != System.DBNull.Value)
 					actualValue = new SqlDecimal((decimal)value);
 				else

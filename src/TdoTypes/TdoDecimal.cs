@@ -80,8 +80,10 @@ namespace Tdo.Common.TdoTypes
             set
             {
                 // Both null and DBNull.Value clear the column; anything else is unboxed as
-                // decimal, so it must be a boxed decimal, and a boxed int, double or SqlDecimal
-                // throws InvalidCastException.
+                // decimal, so it must be a boxed decimal, and a boxed int or double throws
+                // InvalidCastException.
+                // A SqlDecimal, as the getter gives, is taken as its value.
+                if (value is SqlDecimal) value = ((SqlDecimal)value).IsNull ? null : (object)((SqlDecimal)value).Value;
                 if (value != null && value != (Object)System.DBNull.Value)
                 {
                     this.actualValue = new SqlDecimal((decimal)value);

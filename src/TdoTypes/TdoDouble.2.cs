@@ -103,6 +103,8 @@ namespace Tdo.Common.TdoTypes
             get { return actualValue; }
             set
             {
+                // A SqlDouble, as the getter gives, is taken as its value.
+                if (value is SqlDouble) value = ((SqlDouble)value).IsNull ? null : (object)((SqlDouble)value).Value;
                 if (value != null && value != Convert.DBNull)
                     actualValue = new SqlDouble((double)value);
                 else

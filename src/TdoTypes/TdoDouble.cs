@@ -72,8 +72,10 @@ namespace Tdo.Common.TdoTypes
 			get { return actualValue; }
 			set
 			{
-				// The cast unboxes, so only a boxed double is accepted. Null and DBNull both map
-				// to SqlDouble.Null.
+				// The cast unboxes, so only a boxed double is accepted, besides the SqlDouble below.
+				// Null and DBNull both map to SqlDouble.Null.
+				// A SqlDouble, as the getter gives, is taken as its value.
+				if (value is SqlDouble) value = ((SqlDouble)value).IsNull ? null : (object)((SqlDouble)value).Value;
 				if (value != null && value != System.DBNull.Value)
 					this.actualValue = new SqlDouble((double)value);
 				else

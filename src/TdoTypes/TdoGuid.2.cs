@@ -72,6 +72,8 @@ namespace Tdo.Common.TdoTypes
 			get	{	return this.actualValue;	}
 			set
 			{
+				// A SqlGuid, as the getter gives, is taken as its value.
+				if (value is SqlGuid) value = ((SqlGuid)value).IsNull ? null : (object)((SqlGuid)value).Value;
 				if(value != null && value != System.DBNull.Value)
 				{
 					this.actualValue = new SqlGuid((Guid)value);

@@ -62,6 +62,8 @@ namespace Tdo.Common.TdoTypes {
             get { return this.actualValue; }
             set {
 
+                // A SqlGuid, as the getter gives, is taken as its value.
+                if (value is SqlGuid) value = ((SqlGuid)value).IsNull ? null : (object)((SqlGuid)value).Value;
                 if ((value != null) && (value != DBNull.Value)) {
                     this.actualValue = new SqlGuid((Guid)value);
                 } else {

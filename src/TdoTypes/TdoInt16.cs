@@ -64,6 +64,8 @@ namespace Tdo.Common.TdoTypes
             get { return this.actualValue; }
             set
             {
+                // A SqlInt16, as the getter gives, is taken as its value.
+                if (value is SqlInt16) value = ((SqlInt16)value).IsNull ? null : (object)((SqlInt16)value).Value;
                 if (value != null && value != (object)DBNull.Value) this.actualValue = new SqlInt16((Int16)value);
                 else this.actualValue = SqlInt16.Null;
 

@@ -67,6 +67,8 @@ namespace Tdo.Common.TdoTypes
             get{return actualValue;}
             set
             {
+                // A SqlInt32, as the getter gives, is taken as its value.
+                if (value is SqlInt32) value = ((SqlInt32)value).IsNull ? null : (object)((SqlInt32)value).Value;
                 if (value != null && value != DBNull.Value)
                     actualValue = new SqlInt32((Int32)value);
                 else

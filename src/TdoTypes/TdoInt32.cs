@@ -96,9 +96,10 @@ namespace Tdo.Common.TdoTypes
 
             set
             {
-                // Only a boxed Int32 unboxes with the cast below; a boxed long, short, string or
-                // SqlInt32 throws InvalidCastException, e.g. (object)5 works but (object)5L does
-                // not.
+                // Only a boxed Int32 unboxes with the cast below; a boxed long, short or string
+                // throws InvalidCastException, e.g. (object)5 works but (object)5L does not. A
+                // SqlInt32, as the getter gives, is taken as its value.
+                if (value is SqlInt32) value = ((SqlInt32)value).IsNull ? null : (object)((SqlInt32)value).Value;
                 if (value != null &&
                     value != DBNull.Value)
                 {

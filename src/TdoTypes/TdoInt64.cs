@@ -190,6 +190,8 @@ namespace Tdo.Common.TdoTypes
 			get {return actualValue;}
 			set
 			{
+				// A SqlInt64, as the getter gives, is taken as its value.
+				if (value is SqlInt64) value = ((SqlInt64)value).IsNull ? null : (object)((SqlInt64)value).Value;
 				if(value != null && value != DBNull.Value)
 					actualValue = new SqlInt64((long)value);
 				else

@@ -78,6 +78,8 @@ namespace Tdo.Common.TdoTypes
 			}
 			set
 			{
+				// A SqlMoney, as the getter gives, is taken as its value.
+				if (value is SqlMoney) value = ((SqlMoney)value).IsNull ? null : (object)((SqlMoney)value).Value;
 				if (value != null && value != System.DBNull.Value)
 					actualValue = new SqlMoney((decimal)value);
 				else

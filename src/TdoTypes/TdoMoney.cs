@@ -76,8 +76,10 @@ namespace Tdo.Common.TdoTypes
             set
             {
                 // Both null and DBNull.Value clear the column; any other value is unboxed as
-                // decimal, so a boxed int or a SqlMoney throws InvalidCastException, and a decimal
+                // decimal, so a boxed int throws InvalidCastException, and a decimal
                 // outside SqlMoney's range makes the SqlMoney constructor throw OverflowException.
+                // A SqlMoney, as the getter gives, is taken as its value.
+                if (value is SqlMoney) value = ((SqlMoney)value).IsNull ? null : (object)((SqlMoney)value).Value;
                 if (value != null && value != (Object)System.DBNull.Value)
                 {
                     this.actualValue = new SqlMoney((decimal)value);

@@ -58,6 +58,8 @@ namespace Tdo.Common.TdoTypes
             }
             set
             {
+                // A SqlSingle, as the getter gives, is taken as its value.
+                if (value is SqlSingle) value = ((SqlSingle)value).IsNull ? null : (object)((SqlSingle)value).Value;
                 if (value != null && value != DBNull.Value)
                     actualValue = new SqlSingle((Single)value);
                 else

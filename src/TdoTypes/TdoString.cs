@@ -65,6 +65,8 @@ namespace Tdo.Common.TdoTypes
             get { return this.actualValue; }
             set 
             {                 
+                // A SqlString, as the getter gives, is taken as its value.
+                if (value is SqlString) value = ((SqlString)value).IsNull ? null : (object)((SqlString)value).Value;
                 if (value != null && value != (object)DBNull.Value) this.actualValue = new SqlString((string)value);
                 else this.actualValue = SqlString.Null;
 

@@ -84,7 +84,7 @@ namespace Tdo.Common.TdoTypes
         {
             XmlReader xmlReader = null;
             XmlReaderSettings xmlReaderSettings = new XmlReaderSettings();
-            xmlReaderSettings.ConformanceLevel = ConformanceLevel.Fragment;
+            xmlReaderSettings.ConformanceLevel = conformanceLevel;
             xmlReader = XmlReader.Create(new System.IO.StringReader(xmlFragment), xmlReaderSettings);
             this.actualValue = new SqlXml(xmlReader);
             this.Caption = this.ColumnName = columnAlias;
@@ -171,10 +171,7 @@ namespace Tdo.Common.TdoTypes
                 {
                     actualValue = ClonedValue((SqlXml)value);
                 }
-                else
-                {
-                    pModified = !this.ReadOnly;
-                }
+                pModified = !this.ReadOnly;
             }
         }
 
@@ -256,7 +253,7 @@ namespace Tdo.Common.TdoTypes
         /// <returns></returns>
         public override string ToString()
         {
-            return this.Value.Value;
+            return this.Value.IsNull ? "Null" : this.Value.Value;
         }
 
 

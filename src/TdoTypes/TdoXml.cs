@@ -118,10 +118,10 @@ namespace Tdo.Common.TdoTypes
 			XmlReader xmlReader = null;
 			XmlReaderSettings xmlReaderSettings = new XmlReaderSettings();
 
-			// Fragment conformance lets input with several top-level elements or bare text parse,
-			// e.g. "<a/><b/>"; the string branch of ObjectValue and the static ClonedValue also
-			// come through this constructor.
-			xmlReaderSettings.ConformanceLevel = ConformanceLevel.Fragment;
+			// The caller's conformance level is used: Fragment or Auto lets input with several
+			// top-level elements or bare text parse, e.g. "<a/><b/>"; the string branch of
+			// ObjectValue and the static ClonedValue also come through this constructor.
+			xmlReaderSettings.ConformanceLevel = conformanceLevel;
 			xmlReader = XmlReader.Create(new StringReader(xmlFragment), xmlReaderSettings);
 			actualValue = new SqlXml(xmlReader);
 			this.Caption = this.ColumnName = columnAlias;
@@ -234,6 +234,7 @@ namespace Tdo.Common.TdoTypes
 				if (value is string)
 				{
 					actualValue = new TdoXml((string)value, ConformanceLevel.Auto, string.Empty).Value;
+					pModified = !ReadOnly;
 					return;
 				}
 				// A SqlXml is copied through ClonedValue, so the column holds its own SqlXml
@@ -241,6 +242,7 @@ namespace Tdo.Common.TdoTypes
 				if (value is SqlXml)
 				{
 					actualValue = ClonedValue((SqlXml)value);
+					pModified = !ReadOnly;
 					return;
 				}
 
@@ -337,9 +339,8 @@ namespace Tdo.Common.TdoTypes
 		/// </summary>
 		public override string ToString()
 		{
-			// Returns the raw XML text; on a Null value SqlXml.Value throws SqlNullValueException,
-			// so test IsNull first.
-			return base.Value.Value;
+			// Returns the raw XML text, or "Null" for a Null value as the other types print it.
+			return base.Value.IsNull ? "Null" : base.Value.Value;
 		}
 
 		#endregion
