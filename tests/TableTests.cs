@@ -197,6 +197,10 @@ namespace Tdo.Tests
             Assert.True(called.WaitOne(10000));
             Assert.Equal(1, orders.EndDelete(delete));
             Assert.Equal(ConnectionState.Closed, helper.Connection.State);
+            orders.BeginDelete(done, "bad", " WHERE NoSuchColumn = 1");
+            Assert.True(called.WaitOne(10000));
+            Assert.Throws<SqlException>(() => orders.EndDelete(last));
+            Assert.Equal(ConnectionState.Closed, helper.Connection.State);
             orders.BeginSelectDataReader(done, "select", Clause.Where(orders.Id > 2), orders.Customer);
             Assert.True(called.WaitOne(10000));
             using (SqlDataReader reader = orders.EndSelectDataReader(last))
@@ -212,7 +216,7 @@ namespace Tdo.Tests
             xml.Read();
             Assert.Equal("1", xml.GetAttribute("Paid"));
             xml.Close();
-            Assert.Equal(new object[] { "insert", "update", "delete", "select", "xml" }, states.ToArray());
+            Assert.Equal(new object[] { "insert", "update", "delete", "bad", "select", "xml" }, states.ToArray());
             Assert.Equal(0, ((ITdoHelper)helper).SqlCommandAsyncStore.Count);
             Assert.Throws<InvalidOperationException>(() => orders.EndDelete(delete));
             helper.CloseConnection();

@@ -699,11 +699,15 @@ namespace Tdo.Common.Entities
                         }
                     case "Update":
                     case "Delete":
+                        try
                         {
                             int returnValue = cmd.EndExecuteNonQuery(asyncResult);
+                            return returnValue;
+                        }
+                        finally
+                        {
                             this.TdoHelper.UnPrepareAutomaticTransaction();
                             this.TdoHelper.UnPrepareAutomaticConnection();
-                            return returnValue;
                         }
                     default:
                         throw new ArgumentException(string.Format("Invalid method name ({0})", methodName));

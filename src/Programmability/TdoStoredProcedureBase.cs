@@ -402,12 +402,18 @@ namespace Tdo.Common.Programmability
                         // Only the non-query path copies output values. Reader results leave them
                         // in the command until the reader is closed.
                         case "NonQuery":
-                            int rowsnumber = cmd.EndExecuteNonQuery(asyncResult);
-                            this.AssignOutputParameterValues(cmd);
-                            TdoHelper.UnPrepareAutomaticTransaction();
-                            TdoHelper.UnPrepareAutomaticConnection();
+                            try
+                            {
+                                int rowsnumber = cmd.EndExecuteNonQuery(asyncResult);
+                                this.AssignOutputParameterValues(cmd);
 
-                            return rowsnumber;
+                                return rowsnumber;
+                            }
+                            finally
+                            {
+                                TdoHelper.UnPrepareAutomaticTransaction();
+                                TdoHelper.UnPrepareAutomaticConnection();
+                            }
                         case "XmlReader":
                             XmlReader xmlReader = cmd.EndExecuteXmlReader(asyncResult);
                             return xmlReader;

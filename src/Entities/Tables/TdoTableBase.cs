@@ -314,9 +314,11 @@ namespace Tdo.Common.Entities.Tables {
         /// <returns>The RecordsAffected field contains -1 until all rows are read and the reader is closed. Therefore, cast to int the object returned and refers to Recordaffected as return value.</returns>
         public int EndInsert(IAsyncResult asyncResult) {
 
-            SqlDataReader sqlDataReader = (SqlDataReader)this.internalEndAsyncCommand(asyncResult);
+            SqlDataReader sqlDataReader = null;
 
             try {
+
+                sqlDataReader = (SqlDataReader)this.internalEndAsyncCommand(asyncResult);
 
                 pLastaffectedrecords = sqlDataReader.RecordsAffected;
 
@@ -355,7 +357,9 @@ namespace Tdo.Common.Entities.Tables {
                 return pLastaffectedrecords;
 
             } finally {
-                sqlDataReader.Close();
+                if (sqlDataReader != null) {
+                    sqlDataReader.Close();
+                }
 
                 TdoHelper.UnPrepareAutomaticTransaction();
                 TdoHelper.UnPrepareAutomaticConnection();
