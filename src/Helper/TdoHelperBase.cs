@@ -352,11 +352,11 @@ namespace Tdo.Common.Helper
 		/// The behavior is passed straight to SqlCommand. For example,
 		/// CommandBehavior.CloseConnection closes the connection when the reader is closed.
 		/// </summary>
-		public virtual SqlDataReader ExecuteReader(string commandText, System.Data.CommandBehavior commandBeahvior)
+		public virtual SqlDataReader ExecuteReader(string commandText, System.Data.CommandBehavior commandBehavior)
 		{
 			SqlCommand cmd = this.CreateCommand(commandText); 
 			cmd.StatementCompleted +=new StatementCompletedEventHandler(((ITdoHelper)this).internalStatementCompletedEventHandler);
-			return cmd.ExecuteReader(commandBeahvior);
+			return cmd.ExecuteReader(commandBehavior);
 		}
 		/// <summary>
 		/// As with ExecuteReader, the connection must already be open, and the caller owns the
@@ -617,8 +617,8 @@ namespace Tdo.Common.Helper
             cmd.Transaction = pTransaction;
             cmd.CommandTimeout = this.CommandTimeOut;
             string TablesClause = "";
-            string openBracket = "";
-            string clsBracket = "";
+            string joinKeyword = "";
+            string onClause = "";
             TablesClause += joinInfo.tables[0].FullEntityName;
             int cnt = 0;
             for (cnt = 0; cnt < joinInfo.joins.Length; cnt++)
@@ -629,22 +629,22 @@ namespace Tdo.Common.Helper
                 switch (j)
                 {
                     case Join.InnerJoin:
-                        openBracket = " INNER JOIN ";
+                        joinKeyword = " INNER JOIN ";
                         break;
                     case Join.FullOuterJoin:
-                        openBracket = " FULL OUTER JOIN ";
+                        joinKeyword = " FULL OUTER JOIN ";
                         break;
                     case Join.LeftOuterJoin:
-                        openBracket = " LEFT OUTER JOIN ";
+                        joinKeyword = " LEFT OUTER JOIN ";
                         break;
                     case Join.RightOuterJoin:
-                        openBracket = " RIGHT OUTER JOIN ";
+                        joinKeyword = " RIGHT OUTER JOIN ";
                         break;
                     case Join.CrossJoin:
-                        openBracket = " CROSS JOIN ";
+                        joinKeyword = " CROSS JOIN ";
                         break;
                 }
-                TablesClause += openBracket;
+                TablesClause += joinKeyword;
                 // Table functions are checked first and written with FullSelectEntityName(), as
                 // are other TdoEntityBase instances. Any other entity falls back to its bare
                 // EntityName.
@@ -665,13 +665,13 @@ namespace Tdo.Common.Helper
                 {
                     continue;
                 }
-                clsBracket = " ON ";
+                onClause = " ON ";
                 // The ON condition names each column by its entity's short EntityName, not by
                 // FullEntityName, so those names must match what the FROM text exposes.
-                clsBracket += joinInfo.fields[(cnt * 2)].TdoEntity.EntityName + "." + joinInfo.fields[(cnt * 2)].ColumnName;
-                clsBracket += " " + (string)(new SqlOperatorHelper(joinInfo.sqlOperators[cnt])) + " ";
-                clsBracket += joinInfo.fields[(cnt * 2) + 1].TdoEntity.EntityName + "." + joinInfo.fields[(cnt * 2) + 1].ColumnName + " ";
-                TablesClause += clsBracket + " ";
+                onClause += joinInfo.fields[(cnt * 2)].TdoEntity.EntityName + "." + joinInfo.fields[(cnt * 2)].ColumnName;
+                onClause += " " + (string)(new SqlOperatorHelper(joinInfo.sqlOperators[cnt])) + " ";
+                onClause += joinInfo.fields[(cnt * 2) + 1].TdoEntity.EntityName + "." + joinInfo.fields[(cnt * 2) + 1].ColumnName + " ";
+                TablesClause += onClause + " ";
 	        }
             // clauses is appended directly after the last ON condition, so it should begin with a
             // keyword such as WHERE or ORDER BY.
@@ -688,8 +688,7 @@ namespace Tdo.Common.Helper
 
                 for (int parameterIndex = 0; parameterIndex < tdoTableBase.pTdoParameterCollection.ParameterCollection.Count; parameterIndex++)
                 {
-                    SqlParameter sqlParameter = (SqlParameter)tdoTableBase.pTdoParameterCollection.ParameterCollection[parameterIndex];
-                    cmd.Parameters.Add(sqlParameter);
+                    cmd.Parameters.Add((SqlParameter)tdoTableBase.pTdoParameterCollection.ParameterCollection[parameterIndex]);
                 }
                 tdoTableBase.pTdoParameterCollection.ParameterCollection.Clear();
             }
@@ -762,8 +761,8 @@ namespace Tdo.Common.Helper
             cmd.Transaction = pTransaction;
             cmd.CommandTimeout = this.CommandTimeOut;
             string TablesClause = "";
-            string openBracket = "";
-            string clsBracket = "";
+            string joinKeyword = "";
+            string onClause = "";
             TablesClause += joinInfo.tables[0].FullEntityName;
             int cnt = 0;
             for (cnt = 0; cnt < joinInfo.joins.Length; cnt++)
@@ -772,22 +771,22 @@ namespace Tdo.Common.Helper
                 switch (j)
                 {
                     case Join.InnerJoin:
-                        openBracket = " INNER JOIN ";
+                        joinKeyword = " INNER JOIN ";
                         break;
                     case Join.FullOuterJoin:
-                        openBracket = " FULL OUTER JOIN ";
+                        joinKeyword = " FULL OUTER JOIN ";
                         break;
                     case Join.LeftOuterJoin:
-                        openBracket = " LEFT OUTER JOIN ";
+                        joinKeyword = " LEFT OUTER JOIN ";
                         break;
                     case Join.RightOuterJoin:
-                        openBracket = " RIGHT OUTER JOIN ";
+                        joinKeyword = " RIGHT OUTER JOIN ";
                         break;
                     case Join.CrossJoin:
-                        openBracket = " CROSS JOIN ";
+                        joinKeyword = " CROSS JOIN ";
                         break;
                 }
-                TablesClause += openBracket;
+                TablesClause += joinKeyword;
                 if (joinInfo.tables[(cnt * 2) + 1] is TdoTableFunctionBase)
                 {
                     TablesClause += ((TdoTableFunctionBase)joinInfo.tables[(cnt * 2) + 1]).FullSelectEntityName();
@@ -805,11 +804,11 @@ namespace Tdo.Common.Helper
                 {
                     continue;
                 }
-                clsBracket = " ON ";
-                clsBracket += joinInfo.fields[(cnt * 2)].TdoEntity.EntityName + "." + joinInfo.fields[(cnt * 2)].ColumnName;
-                clsBracket += " " + (string)(new SqlOperatorHelper(joinInfo.sqlOperators[cnt])) + " ";
-                clsBracket += joinInfo.fields[(cnt * 2) + 1].TdoEntity.EntityName + "." + joinInfo.fields[(cnt * 2) + 1].ColumnName + " ";
-                TablesClause += clsBracket + " ";
+                onClause = " ON ";
+                onClause += joinInfo.fields[(cnt * 2)].TdoEntity.EntityName + "." + joinInfo.fields[(cnt * 2)].ColumnName;
+                onClause += " " + (string)(new SqlOperatorHelper(joinInfo.sqlOperators[cnt])) + " ";
+                onClause += joinInfo.fields[(cnt * 2) + 1].TdoEntity.EntityName + "." + joinInfo.fields[(cnt * 2) + 1].ColumnName + " ";
+                TablesClause += onClause + " ";
 	        }
 			cmd.CommandText = "select " + columnsClause + " from " + TablesClause + clauses;
 			cmd.CommandType = CommandType.Text;
@@ -820,17 +819,14 @@ namespace Tdo.Common.Helper
 				    
 				for (int parameterIndex = 0; parameterIndex < tdoTableBase.pTdoParameterCollection.ParameterCollection.Count; parameterIndex++)
 				{
-					SqlParameter sqlParameter = (SqlParameter)tdoTableBase.pTdoParameterCollection.ParameterCollection[parameterIndex];
-					cmd.Parameters.Add(sqlParameter);
+					cmd.Parameters.Add((SqlParameter)tdoTableBase.pTdoParameterCollection.ParameterCollection[parameterIndex]);
 				}
                 tdoTableBase.pTdoParameterCollection.ParameterCollection.Clear();
 			}
             cmd.Transaction = this.pTransaction;
-            SqlDataReader sqlDataReader;
             try
             {
-                sqlDataReader = cmd.ExecuteReader();
-                return sqlDataReader;
+                return cmd.ExecuteReader();
             }
             finally
             {
@@ -1040,7 +1036,7 @@ namespace Tdo.Common.Helper
                 }
             }           
         }
-        #region ptmp
+        #region Site
         /// <summary>
         /// Gets or sets the site of the TdoHelper instance.
         /// </summary>
