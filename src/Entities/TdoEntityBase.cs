@@ -261,9 +261,7 @@ namespace Tdo.Common.Entities
         internal static string FieldsJoinList(ITdoColumn[] columns)
         {
             System.Text.StringBuilder fieldslist = new System.Text.StringBuilder();
-            int currcount = 0;
-            int lenghtcolumns = columns.Length;
-            for (var i = currcount; i < lenghtcolumns; i++)
+            for (var i = 0; i < columns.Length; i++)
             {
                 var col = columns[i];
                 if (col.IsConstant)
@@ -529,8 +527,7 @@ namespace Tdo.Common.Entities
             asyncTdoState = new TdoStateObject(callBack, stateObject, "SelectDataReader");
             TdoHelper.SqlCommandAsyncStore.Add(asyncTdoState.AsyncCommandUniqueIdentifier, selCommand);
 
-            IAsyncResult innerOperation = selCommand.BeginExecuteReader(tdocallback, asyncTdoState, commandBehavior);
-            return innerOperation;
+            return selCommand.BeginExecuteReader(tdocallback, asyncTdoState, commandBehavior);
         }
         /// <summary>
         /// Runs when the async command finishes and calls the caller's callback with a
@@ -681,28 +678,24 @@ namespace Tdo.Common.Entities
                 {
                     case "SelectDataReader":
                         {
-                            SqlDataReader returnValue = cmd.EndExecuteReader(asyncResult);
-                            return returnValue;
+                            return cmd.EndExecuteReader(asyncResult);
                         }
                     case "SelectXmlReader":
                         {
-                            XmlReader returnValue = cmd.EndExecuteXmlReader(asyncResult);
-                            return returnValue;
+                            return cmd.EndExecuteXmlReader(asyncResult);
                         }
                     // Insert, Update and Delete tags are accepted as well; Update and Delete
                     // return the affected-row count and release the automatic transaction and
                     // connection here.
                     case "Insert":
                         {
-                            SqlDataReader returnValue = cmd.EndExecuteReader(asyncResult);
-                            return returnValue;
+                            return cmd.EndExecuteReader(asyncResult);
                         }
                     case "Update":
                     case "Delete":
                         try
                         {
-                            int returnValue = cmd.EndExecuteNonQuery(asyncResult);
-                            return returnValue;
+                            return cmd.EndExecuteNonQuery(asyncResult);
                         }
                         finally
                         {
@@ -841,10 +834,10 @@ namespace Tdo.Common.Entities
             DataTable dt = this.SelectDataTable(clauses, Functions.Top(1, new ITdoColumn[0]));
             if (dt.Rows.Count > 0)
             {
-                int normCount = 0;
+                int columnIndex = 0;
                 foreach (ITdoColumn col in pTdoColumns)
                 {
-                    col.ObjectValue = dt.Rows[0][normCount++];
+                    col.ObjectValue = dt.Rows[0][columnIndex++];
                 }
                 return true;
             }
@@ -862,20 +855,20 @@ namespace Tdo.Common.Entities
             // through an ORDER BY. The FROM target is FullEntityName, which overrides of
             // FullSelectEntityName do not affect.
             string whatfields = "";
-            ITdoColumn selcol = null;
+            ITdoColumn identityColumn = null;
             foreach (ITdoColumn col in this.pTdoColumns)
             {
                 if (col.AutoIncrement)
                 {
-                    selcol = col;
+                    identityColumn = col;
                     break;
                 }
             }
-            if (selcol == null)
+            if (identityColumn == null)
             {
                 throw new System.InvalidOperationException(String.Format("No Identity column found in {0} Entity", this.pTdoColumns[0].TdoEntity.EntityName));
             }
-            whatfields = selcol.ColumnName;
+            whatfields = identityColumn.ColumnName;
             string sqlSelectCommand = string.Empty;
             sqlSelectCommand = ("select " + whatfields
                 + " from " + FullEntityName + " ");
@@ -965,8 +958,7 @@ namespace Tdo.Common.Entities
             asyncTdoState = new TdoStateObject(callBack, stateObject, "SelectXmlReader");
             TdoHelper.SqlCommandAsyncStore.Add(asyncTdoState.AsyncCommandUniqueIdentifier, selCommand);
 
-            IAsyncResult innerOperation = selCommand.BeginExecuteXmlReader(tdocallback, asyncTdoState);
-            return innerOperation;
+            return selCommand.BeginExecuteXmlReader(tdocallback, asyncTdoState);
             
         }
         /// <summary>

@@ -40,9 +40,9 @@ namespace Tdo.Common.Entities.Tables {
         /// Due to Log Flush on every command it is not supported the TDO turn off edit log
         /// </summary>
         public virtual void BeginEdit() {
-            foreach (ITdoColumn pColumn in pTdoColumns) {
-                if (pColumn.ReadOnly == false) {
-                	pColumn.BeginEdit();
+            foreach (ITdoColumn column in pTdoColumns) {
+                if (column.ReadOnly == false) {
+                	column.BeginEdit();
                 }
             }
       
@@ -53,8 +53,8 @@ namespace Tdo.Common.Entities.Tables {
         /// Due to Log Flush on every command it is not supported the TDO turn off edit log
         /// </summary>
         public virtual void EndEdit() {
-            foreach (ITdoColumn pColumn in pTdoColumns) {
-            	pColumn.EndEdit();
+            foreach (ITdoColumn column in pTdoColumns) {
+            	column.EndEdit();
             }
         }
 
@@ -63,8 +63,8 @@ namespace Tdo.Common.Entities.Tables {
         /// Due to Log Flush on every command it is not supported the TDO turn off edit log
         /// </summary>
         public virtual void CancelEdit() {
-            foreach (ITdoColumn pColumn in pTdoColumns) {
-            	pColumn.CancelEdit();
+            foreach (ITdoColumn column in pTdoColumns) {
+            	column.CancelEdit();
             }
         }
 
@@ -105,9 +105,9 @@ namespace Tdo.Common.Entities.Tables {
             if (dataRow.RowState == DataRowState.Deleted || dataRow.RowState == DataRowState.Detached)
                 return;
 
-            foreach (ITdoColumn pColumn in pTdoColumns) {
-                if (dataRow.Table.Columns.Contains(pColumn.ColumnName)) {
-                    pColumn.ObjectValue = dataRow[pColumn.ColumnName];
+            foreach (ITdoColumn column in pTdoColumns) {
+                if (dataRow.Table.Columns.Contains(column.ColumnName)) {
+                    column.ObjectValue = dataRow[column.ColumnName];
                 }
             }
         }
@@ -154,9 +154,7 @@ namespace Tdo.Common.Entities.Tables {
                 TdoStateObject stateObjectValue = new TdoStateObject(callBack, stateObject, "Delete");
 
                 TdoHelper.SqlCommandAsyncStore.Add(stateObjectValue.AsyncCommandUniqueIdentifier, sqlDeleteCommand);
-                IAsyncResult asyncResult = sqlDeleteCommand.BeginExecuteNonQuery(internalCallBack, stateObjectValue);
-
-                return asyncResult;
+                return sqlDeleteCommand.BeginExecuteNonQuery(internalCallBack, stateObjectValue);
 
             } finally {
                 this.EndEdit();
@@ -167,7 +165,7 @@ namespace Tdo.Common.Entities.Tables {
         /// Deletes the current table's rows specified by the 'clauses' parameter.
         /// </summary>
         /// <param name="clauses">Restrict positional which row to deletes</param>
-        /// <exception cref="System.Data.SqlClient.ExecuteNonQuery">Errors have been encountered while the component was executing.</exception>
+        /// <exception cref="System.Data.SqlClient.SqlException">Errors have been encountered while the component was executing.</exception>
         /// <exception cref="System.Data.SqlClient.SqlTransaction">Errors have been encountered while the components was committing or rolling back the transaction.</exception>
         /// <returns>Returns the number of rows affected.</returns>
         public virtual int Delete(string clauses) {
@@ -274,9 +272,7 @@ namespace Tdo.Common.Entities.Tables {
                 TdoStateObject stateObjectValue = new TdoStateObject(callBack, stateObject, "Insert");
 
                 TdoHelper.SqlCommandAsyncStore.Add(stateObjectValue.AsyncCommandUniqueIdentifier, sqlInsertCommand);
-                IAsyncResult asyncResult = sqlInsertCommand.BeginExecuteReader(internalCallBack, stateObjectValue);
-
-                return asyncResult;
+                return sqlInsertCommand.BeginExecuteReader(internalCallBack, stateObjectValue);
 
             } finally {
                 this.EndEdit();
@@ -287,7 +283,7 @@ namespace Tdo.Common.Entities.Tables {
         /// Ends the asynchronous execution of BeginDelete command.
         /// </summary>
         /// <param name="asyncResult"> The reference to the pending asynchronous request to finish.</param>
-        /// <exception cref="System.Data.SqlClient.ExecuteNonQuery">Errors have been encountered while the component was executing.</exception>
+        /// <exception cref="System.Data.SqlClient.SqlException">Errors have been encountered while the component was executing.</exception>
         /// <exception cref="System.Data.SqlClient.SqlTransaction">Errors have been encountered while the components was committing or rolling back the transaction.</exception>
         /// <returns>The RecordsAffected field contains -1 until all rows are read and the reader is closed. Therefore, cast to int the object returned and refers to Recordaffected as return value.</returns>
         public int EndDelete(IAsyncResult asyncResult) {
@@ -298,7 +294,7 @@ namespace Tdo.Common.Entities.Tables {
         /// Ends the asynchronous execution of BeginUpdate command.
         /// </summary>
         /// <param name="asyncResult"> The reference to the pending asynchronous request to finish.</param>
-        /// <exception cref="System.Data.SqlClient.ExecuteNonQuery">Errors have been encountered while the component was executing.</exception>
+        /// <exception cref="System.Data.SqlClient.SqlException">Errors have been encountered while the component was executing.</exception>
         /// <exception cref="System.Data.SqlClient.SqlTransaction">Errors have been encountered while the components was committing or rolling back the transaction.</exception>
         /// <returns>The RecordsAffected field contains -1 until all rows are read and the reader is closed. Therefore, cast to int the object returned and refers to Recordaffected as return value.</returns>
         public int EndUpdate(IAsyncResult asyncResult) {
@@ -309,7 +305,7 @@ namespace Tdo.Common.Entities.Tables {
         /// Ends the asynchronous execution of BeginInsert command.
         /// </summary>
         /// <param name="asyncResult"> The reference to the pending asynchronous request to finish.</param>
-        /// <exception cref="System.Data.SqlClient.ExecuteNonQuery">Errors have been encountered while the component was executing.</exception>
+        /// <exception cref="System.Data.SqlClient.SqlException">Errors have been encountered while the component was executing.</exception>
         /// <exception cref="System.Data.SqlClient.SqlTransaction">Errors have been encountered while the components was committing or rolling back the transaction.</exception>
         /// <returns>The RecordsAffected field contains -1 until all rows are read and the reader is closed. Therefore, cast to int the object returned and refers to Recordaffected as return value.</returns>
         public int EndInsert(IAsyncResult asyncResult) {
@@ -515,9 +511,7 @@ namespace Tdo.Common.Entities.Tables {
                 TdoStateObject stateObjectValue = new TdoStateObject(callBack, stateObject, "Update");
 
                 TdoHelper.SqlCommandAsyncStore.Add(stateObjectValue.AsyncCommandUniqueIdentifier, sqlUpdateCommand);
-                IAsyncResult asyncResult = sqlUpdateCommand.BeginExecuteNonQuery(internalCallBack, stateObjectValue);
-
-                return asyncResult;
+                return sqlUpdateCommand.BeginExecuteNonQuery(internalCallBack, stateObjectValue);
 
             } finally {
                 this.EndEdit();
