@@ -102,20 +102,20 @@ namespace Tdo.Common.TdoTypes
         }
         public static SqlBinary ClonedValue(SqlBinary toClone)
         {
-            SqlBinary original;
+            SqlBinary clone;
             
             if (toClone.IsNull)
             {
-                original = SqlBinary.Null;
+                clone = SqlBinary.Null;
                 
             }
             else
             {
-                original = new SqlBinary(toClone.Value);
+                clone = new SqlBinary(toClone.Value);
                 
             }
             
-            return original;
+            return clone;
         }
         public override ITdoType<SqlBinary> Clone()
         {

@@ -87,20 +87,20 @@ namespace Tdo.Common.TdoTypes
         }
         public static SqlBoolean ClonedValue(SqlBoolean toClone)
         {
-            SqlBoolean original;
+            SqlBoolean clone;
             
             if (toClone.IsNull)
             {
-                original = SqlBoolean.Null;
+                clone = SqlBoolean.Null;
                 
             }
             else
             {
-                original = new SqlBoolean(toClone.Value);
+                clone = new SqlBoolean(toClone.Value);
                 
             }
             
-            return original;
+            return clone;
         }
         public override ITdoType<SqlBoolean> Clone()
         {

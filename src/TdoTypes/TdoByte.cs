@@ -88,20 +88,20 @@ namespace Tdo.Common.TdoTypes
         }
         public static SqlByte ClonedValue(SqlByte toClone)
         {
-            SqlByte original;
+            SqlByte clone;
             
             if (toClone.IsNull)
             {
-                original = SqlByte.Null;
+                clone = SqlByte.Null;
                 
             }
             else
             {
-                original = new SqlByte(toClone.Value);
+                clone = new SqlByte(toClone.Value);
                 
             }
             
-            return original;
+            return clone;
         }
         public override ITdoType<SqlByte> Clone()
         {

@@ -229,11 +229,11 @@ namespace Tdo.Common.TdoTypes
 		/// </summary>
 		public override ITdoType<SqlDateTime> Clone()
 		{
-			TdoDateTime pType = new TdoDateTime(this.pAllowDBNull, this.pAutoIncrement, this.pAutoIncrementSeed,
+			TdoDateTime clone = new TdoDateTime(this.pAllowDBNull, this.pAutoIncrement, this.pAutoIncrementSeed,
 				this.pAutoIncrementStep, this.pCaption, this.pColumnName, this.pMaxLength, this.pReadOnly,
 				this.pUnique, pTdoEntity);
-			pType.Value = this.ClonedValue();
-			return pType;
+			clone.Value = this.ClonedValue();
+			return clone;
 		}
 
 		public override string ToString()

@@ -84,7 +84,7 @@ namespace Tdo.Common.TdoTypes
                 // InvalidCastException.
                 // A SqlDecimal, as the getter gives, is taken as its value.
                 if (value is SqlDecimal) value = ((SqlDecimal)value).IsNull ? null : (object)((SqlDecimal)value).Value;
-                if (value != null && value != (Object)System.DBNull.Value)
+                if (value != null && value != System.DBNull.Value)
                 {
                     this.actualValue = new SqlDecimal((decimal)value);
                 }

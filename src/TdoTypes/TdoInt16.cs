@@ -66,7 +66,7 @@ namespace Tdo.Common.TdoTypes
             {
                 // A SqlInt16, as the getter gives, is taken as its value.
                 if (value is SqlInt16) value = ((SqlInt16)value).IsNull ? null : (object)((SqlInt16)value).Value;
-                if (value != null && value != (object)DBNull.Value) this.actualValue = new SqlInt16((Int16)value);
+                if (value != null && value != DBNull.Value) this.actualValue = new SqlInt16((Int16)value);
                 else this.actualValue = SqlInt16.Null;
 
                 this.pModified = !this.ReadOnly;

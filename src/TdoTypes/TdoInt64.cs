@@ -249,11 +249,11 @@ namespace Tdo.Common.TdoTypes
 		/// </summary>
 		public override ITdoType<SqlInt64> Clone()
 		{
-			TdoInt64 pType = new TdoInt64(this.pAllowDBNull, this.pAutoIncrement, this.pAutoIncrementSeed,
+			TdoInt64 clone = new TdoInt64(this.pAllowDBNull, this.pAutoIncrement, this.pAutoIncrementSeed,
 				this.pAutoIncrementStep, this.pCaption, this.pColumnName, this.pMaxLength, this.pReadOnly,
 				this.pUnique, this.pTdoEntity);
-			pType.Value = this.ClonedValue();
-			return pType;
+			clone.Value = this.ClonedValue();
+			return clone;
 		}
 
 		public override string ToString()

@@ -80,7 +80,7 @@ namespace Tdo.Common.TdoTypes
                 // outside SqlMoney's range makes the SqlMoney constructor throw OverflowException.
                 // A SqlMoney, as the getter gives, is taken as its value.
                 if (value is SqlMoney) value = ((SqlMoney)value).IsNull ? null : (object)((SqlMoney)value).Value;
-                if (value != null && value != (Object)System.DBNull.Value)
+                if (value != null && value != System.DBNull.Value)
                 {
                     this.actualValue = new SqlMoney((decimal)value);
                 }

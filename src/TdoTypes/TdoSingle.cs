@@ -88,20 +88,20 @@ namespace Tdo.Common.TdoTypes
         }
         public static SqlSingle ClonedValue(SqlSingle toClone)
         {
-            SqlSingle original;
+            SqlSingle clone;
             
             if (toClone.IsNull)
             {
-                original = SqlSingle.Null;
+                clone = SqlSingle.Null;
                 
             }
             else
             {
-                original = new SqlSingle(toClone.Value);
+                clone = new SqlSingle(toClone.Value);
                 
             }
             
-            return original;
+            return clone;
         }
         public override ITdoType<SqlSingle> Clone()
         {

@@ -67,7 +67,7 @@ namespace Tdo.Common.TdoTypes
             {                 
                 // A SqlString, as the getter gives, is taken as its value.
                 if (value is SqlString) value = ((SqlString)value).IsNull ? null : (object)((SqlString)value).Value;
-                if (value != null && value != (object)DBNull.Value) this.actualValue = new SqlString((string)value);
+                if (value != null && value != DBNull.Value) this.actualValue = new SqlString((string)value);
                 else this.actualValue = SqlString.Null;
 
                 this.pModified = !this.ReadOnly;

@@ -40,8 +40,7 @@ namespace Tdo.Common.TdoTypes
 			// Default reader settings mean document conformance, so unlike the string constructor
 			// further down, text with several top-level elements such as "<a/><b/>" is not
 			// accepted here.
-			XmlReader xmlReader = XmlReader.Create(new StringReader(xmlFragment));
-			return new SqlXml(xmlReader);
+			return new SqlXml(XmlReader.Create(new StringReader(xmlFragment)));
 		}
 
 		#endregion
@@ -115,15 +114,13 @@ namespace Tdo.Common.TdoTypes
 		/// <param name="columnAlias"></param>
 		public TdoXml(string xmlFragment, ConformanceLevel conformanceLevel, string columnAlias)
 		{
-			XmlReader xmlReader = null;
 			XmlReaderSettings xmlReaderSettings = new XmlReaderSettings();
 
 			// The caller's conformance level is used: Fragment or Auto lets input with several
 			// top-level elements or bare text parse, e.g. "<a/><b/>"; the string branch of
 			// ObjectValue and the static ClonedValue also come through this constructor.
 			xmlReaderSettings.ConformanceLevel = conformanceLevel;
-			xmlReader = XmlReader.Create(new StringReader(xmlFragment), xmlReaderSettings);
-			actualValue = new SqlXml(xmlReader);
+			actualValue = new SqlXml(XmlReader.Create(new StringReader(xmlFragment), xmlReaderSettings));
 			this.Caption = this.ColumnName = columnAlias;
 			this.IsConstant = true;
 		}
