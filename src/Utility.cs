@@ -140,8 +140,7 @@ namespace Tdo.Common
 			XmlSerializer xmlSerializer = new XmlSerializer(typeof(TdoEntityType));
 			using (FileStream fileStream = new FileStream(fileName, FileMode.Open))
 			{
-				TdoEntityType result = (TdoEntityType)xmlSerializer.Deserialize(fileStream);
-				return result;
+				return (TdoEntityType)xmlSerializer.Deserialize(fileStream);
 			}
 		}
 
@@ -242,8 +241,7 @@ namespace Tdo.Common
 			// or throws.
 			using (FileStream fileStream = new FileStream(fileName, FileMode.Open))
 			{
-				TdoHelperType result = (TdoHelperType)xmlSerializer.Deserialize(fileStream);
-				return result;
+				return (TdoHelperType)xmlSerializer.Deserialize(fileStream);
 			}
 		}
 

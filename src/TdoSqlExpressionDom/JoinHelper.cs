@@ -11,7 +11,7 @@ namespace Tdo.Common.TdoSqlExpressionDom
     /// This class could be used when we want to specify all Join Expression for the TDOSQL select operation.
     /// </summary>
     /// <example>
-    /// This example is based on the example proposed from MsDN for explain 
+    /// This example is based on the example proposed from MSDN for explain 
     /// the Project, Restriction and Join SQL operations. 
     /// Example of typical join between two tables:
     /// <code>

@@ -18,8 +18,7 @@ namespace Tdo.Common.TdoSqlExpressionDom
 		public override int GetHashCode()
 		{
 			// The hash depends only on the wrapped operator.
-			int h = cmpOp.GetHashCode();
-			return h;
+			return cmpOp.GetHashCode();
 		}
 
 		internal SqlOperatorHelper()

@@ -295,13 +295,13 @@ namespace Tdo.Common.TdoSqlExpressionDom
                     // loop builds "(" followed by three names, each with a comma after it; the
                     // Substring then drops the last comma and ")" closes the list. These
                     // parameters get no SourceColumn.
-                    TdoWheresetOfValues temp = (TdoWheresetOfValues)_this.right;
+                    TdoWheresetOfValues valueSet = (TdoWheresetOfValues)_this.right;
                     right = "(";
-                    for ( int i = 0; i < temp.setOfValues.Length; i++ )
+                    for ( int i = 0; i < valueSet.setOfValues.Length; i++ )
                     {
                         // Both branches do the same thing, so the element's type name does not
                         // change the output.
-                        switch ( temp.setOfValues[i].GetType().Name )
+                        switch ( valueSet.setOfValues[i].GetType().Name )
                         {
                             case "Guid":
                                 goto case "String";
@@ -309,20 +309,16 @@ namespace Tdo.Common.TdoSqlExpressionDom
                                 goto case "String";
                             case "String":
                                 {
-                                    SqlParameter tempParam;
                                     string paramName = _this.WhereParameterCollection.NextParamName();
                                     right += paramName + ",";
-                                    tempParam = new SqlParameter( paramName, temp.setOfValues[i] );
-                                    _this.WhereParameterCollection.ParameterCollection.Add( tempParam );
+                                    _this.WhereParameterCollection.ParameterCollection.Add( new SqlParameter( paramName, valueSet.setOfValues[i] ) );
                                     break;
                                 }
                             default:
                                 {
-                                    SqlParameter tempParam;
                                     string paramName = _this.WhereParameterCollection.NextParamName();
                                     right += paramName + ",";
-                                    tempParam = new SqlParameter( paramName, ParameterValue( temp.setOfValues[i] ) );
-                                    _this.WhereParameterCollection.ParameterCollection.Add( tempParam );
+                                    _this.WhereParameterCollection.ParameterCollection.Add( new SqlParameter( paramName, ParameterValue( valueSet.setOfValues[i] ) ) );
                                     break;
                                 }
                         }
@@ -441,9 +437,7 @@ namespace Tdo.Common.TdoSqlExpressionDom
 
             // Every rendered node is wrapped in one pair of parentheses around left, operator and
             // right, separated by single spaces.
-            string sqlExpression = string.Format( "({0} {1} {2})", left, op, right );
-
-            return sqlExpression;
+            return string.Format( "({0} {1} {2})", left, op, right );
         }
 
         public override string ToString()
