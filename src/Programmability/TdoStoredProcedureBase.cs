@@ -299,12 +299,9 @@ namespace Tdo.Common.Programmability
                         // Readers return without copying outputs or releasing the connection.
                         // commandBehavior, for example CloseConnection, decides what closing the
                         // reader does.
-                        SqlDataReader sqlDataReader = cmd.ExecuteReader(commandBehavior);
-
-                        return sqlDataReader;
+                        return cmd.ExecuteReader(commandBehavior);
                     case StoredProcedureSyncResultType.XmlReader:
-                        XmlReader xmlReader2 = cmd.ExecuteXmlReader();
-                        return xmlReader2;
+                        return cmd.ExecuteXmlReader();
                     case StoredProcedureSyncResultType.Scalar:
                         // A scalar call returns the first column of the first row, or null when there
                         // are no rows, then copies outputs like the other buffered types.
@@ -415,11 +412,9 @@ namespace Tdo.Common.Programmability
                                 TdoHelper.UnPrepareAutomaticConnection();
                             }
                         case "XmlReader":
-                            XmlReader xmlReader = cmd.EndExecuteXmlReader(asyncResult);
-                            return xmlReader;
+                            return cmd.EndExecuteXmlReader(asyncResult);
                         case "Reader":
-                            SqlDataReader sqlDatareader = cmd.EndExecuteReader(asyncResult);
-                            return sqlDatareader;
+                            return cmd.EndExecuteReader(asyncResult);
                         default:
                             throw new ArgumentException(string.Format("Invalid async result type name ({0})", asyncMethodName));
                     }
@@ -452,12 +447,12 @@ namespace Tdo.Common.Programmability
 
             AsyncCallback completedRoutine = new AsyncCallback(internalAsyncCommandTerminated);
 
-            TdoStateObject tdoSimpleStateObject = new TdoStateObject(callBack, stateObject, StoredProcedureAsyncResultType.Reader.ToString());
+            TdoStateObject tdoStateObject = new TdoStateObject(callBack, stateObject, StoredProcedureAsyncResultType.Reader.ToString());
             // The command is stored before Begin starts, so End can find it even if the operation
             // finishes before Begin returns.
-            TdoHelper.SqlCommandAsyncStore.Add(tdoSimpleStateObject.AsyncCommandUniqueIdentifier, cmd);
+            TdoHelper.SqlCommandAsyncStore.Add(tdoStateObject.AsyncCommandUniqueIdentifier, cmd);
 
-            IAsyncResult ia = cmd.BeginExecuteReader(completedRoutine, tdoSimpleStateObject, commandBehavior);
+            IAsyncResult ia = cmd.BeginExecuteReader(completedRoutine, tdoStateObject, commandBehavior);
 
             sqlOutputParameterCollection = cmd.Parameters;
 
@@ -487,17 +482,17 @@ namespace Tdo.Common.Programmability
 
             // The enum value's name becomes the MethodName that internalEndAsyncCommand switches
             // on. The names here and the case labels there must stay the same.
-            TdoStateObject tdoSimpleStateObject = new TdoStateObject(callBack, stateObject, storedProcedureResultType.ToString());
-            TdoHelper.SqlCommandAsyncStore.Add(tdoSimpleStateObject.AsyncCommandUniqueIdentifier, cmd);
+            TdoStateObject tdoStateObject = new TdoStateObject(callBack, stateObject, storedProcedureResultType.ToString());
+            TdoHelper.SqlCommandAsyncStore.Add(tdoStateObject.AsyncCommandUniqueIdentifier, cmd);
 
             switch (storedProcedureResultType)
             {
                 case StoredProcedureAsyncResultType.NonQuery:
-                    return cmd.BeginExecuteNonQuery(completedRoutine, tdoSimpleStateObject);
+                    return cmd.BeginExecuteNonQuery(completedRoutine, tdoStateObject);
                 case StoredProcedureAsyncResultType.Reader:
-                    return cmd.BeginExecuteReader(completedRoutine, tdoSimpleStateObject, CommandBehavior.Default);
+                    return cmd.BeginExecuteReader(completedRoutine, tdoStateObject, CommandBehavior.Default);
                 case StoredProcedureAsyncResultType.XmlReader:
-                    return cmd.BeginExecuteXmlReader(completedRoutine, tdoSimpleStateObject);
+                    return cmd.BeginExecuteXmlReader(completedRoutine, tdoStateObject);
                 default:
                     throw new ArgumentException(string.Format("Invalid async result type name ({0})", storedProcedureResultType.ToString()));
             }

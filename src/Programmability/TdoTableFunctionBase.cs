@@ -81,7 +81,7 @@ namespace Tdo.Common.Programmability
 			{
 				// A SqlParameter can belong to only one SqlParameterCollection at a time, so a
 				// clone is added; it carries the value assigned at this moment.
-				this.pTdoParameterCollection.ParameterCollection.Add((SqlParameter)((ICloneable)sqlParameter).Clone());
+				this.pTdoParameterCollection.ParameterCollection.Add(((ICloneable)sqlParameter).Clone());
 				parameterText += sqlParameter.ParameterName + ",";
 			}
 			parameterText = parameterText.TrimEnd(",".ToCharArray());
